@@ -1,0 +1,43 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Ink;
+using System.Windows.Media.Animation;
+using Microsoft.Phone.Controls;
+using Microsoft.Phone.Tasks;
+using UIFramework.Controls;
+namespace FaceMASK
+{
+    public partial class About : PhoneApplicationPage
+    {
+        /// <summary>
+        /// Blocks repeated taps from opening more than one review task. Cleared on Unloaded, so it
+        /// is armed again after the page leaves the tree.
+        /// </summary>
+        private bool isTaskShowing_;
+
+        public About()
+        {
+            InitializeComponent();
+            this.Unloaded += (s, e) => isTaskShowing_ = false;
+        }
+
+        private void Rate_Click(object sender, RoutedEventArgs e)
+        {
+            if (this.isTaskShowing_)
+            {
+                return;
+            }
+            this.isTaskShowing_ = true;
+            var reviewTask = new MarketplaceReviewTask();
+            reviewTask.Show();
+        }
+
+        private void emailus_Click(object sender, RoutedEventArgs e)
+        {
+            var emailTask = new EmailComposeTask();
+            emailTask.Subject = "Face Mask Feedback";
+            emailTask.To = "feedback@facemask.example";
+            emailTask.Show();
+        }
+    }
+}
