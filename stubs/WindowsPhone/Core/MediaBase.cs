@@ -1,0 +1,30 @@
+// Stand-in for Silverlight's System.Windows.Media base types that the element tree names; phoneimg adds their members.
+namespace System.Windows.Media
+{
+    public enum Stretch
+    {
+        None,
+        Fill,
+        Uniform,
+        UniformToFill
+    }
+
+    public abstract partial class Brush
+    {
+    }
+
+    public abstract partial class Transform
+    {
+    }
+
+    public abstract partial class ImageSource
+    {
+        /// <summary>
+        /// The decoded size in pixels, for Image layout (BitmapSource overrides it with PixelWidth x PixelHeight).
+        /// </summary>
+        internal virtual Size PixelSize
+        {
+            get { return new Size(0, 0); }
+        }
+    }
+}
