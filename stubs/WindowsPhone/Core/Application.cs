@@ -33,6 +33,7 @@ namespace System.Windows
             Current = this;
             this.Host = new SilverlightHost();
             this.ApplicationLifetimeObjects = new List<object>();
+            Deployment.Current.Dispatcher.Idle += this.LayOut;
         }
 
         public static Application Current { get; private set; }
@@ -123,6 +124,17 @@ namespace System.Windows
             }
 
             return args.Handled;
+        }
+
+        /// <summary>
+        /// The phone lays the screen out whenever the UI thread has nothing else to do.
+        /// </summary>
+        private void LayOut()
+        {
+            if (Current == this && this.rootVisual != null)
+            {
+                this.rootVisual.UpdateLayout();
+            }
         }
 
         internal static Assembly FindAssembly(string name)

@@ -10,7 +10,11 @@ namespace System.Windows
     {
         private static readonly UIElement[] NoChildren = new UIElement[0];
         private static bool inLayoutUpdated;
+        private static int layoutChanges;
         private double opacity = 1.0;
+        private Size? lastRoom;
+        private Rect? lastSlot;
+        private bool arranged;
 
         public UIElement()
         {
@@ -63,20 +67,22 @@ namespace System.Windows
 
         public void Measure(Size availableSize)
         {
+            this.lastRoom = availableSize;
             this.DesiredSize = this.Visibility == Visibility.Collapsed ? new Size(0, 0) : this.MeasureCore(availableSize);
         }
 
         public void Arrange(Rect finalRect)
         {
-            if (this.Visibility == Visibility.Collapsed)
+            this.lastSlot = finalRect;
+            Point offset = new Point(finalRect.X, finalRect.Y);
+            Size size = this.Visibility == Visibility.Collapsed ? new Size(0, 0) : this.ArrangeCore(finalRect, out offset);
+            if (size != this.RenderSize || offset != this.VisualOffset || !this.arranged)
             {
-                this.VisualOffset = new Point(finalRect.X, finalRect.Y);
-                this.RenderSize = new Size(0, 0);
-                return;
+                layoutChanges++;
             }
 
-            Point offset;
-            this.RenderSize = this.ArrangeCore(finalRect, out offset);
+            this.arranged = true;
+            this.RenderSize = size;
             this.VisualOffset = offset;
         }
 
@@ -89,7 +95,8 @@ namespace System.Windows
         }
 
         /// <summary>
-        /// Lays the whole tree out from its root (at the root's own size, else its content's), then raises LayoutUpdated on every element.
+        /// Lays the whole tree out from its root (at the root's own Width/Height, else the room it had last time, else
+        /// its content's size); when any element moved or resized, raises LayoutUpdated on every element (not re-entrantly).
         /// </summary>
         public void UpdateLayout()
         {
@@ -100,11 +107,15 @@ namespace System.Windows
             }
 
             var fe = root as FrameworkElement;
-            double w = fe != null && !double.IsNaN(fe.Width) ? fe.Width : double.PositiveInfinity;
-            double h = fe != null && !double.IsNaN(fe.Height) ? fe.Height : double.PositiveInfinity;
+            Size room = root.lastRoom ?? new Size(double.PositiveInfinity, double.PositiveInfinity);
+            double w = fe != null && !double.IsNaN(fe.Width) ? fe.Width : room.Width;
+            double h = fe != null && !double.IsNaN(fe.Height) ? fe.Height : room.Height;
+            int before = layoutChanges;
             root.Measure(new Size(w, h));
-            root.Arrange(new Rect(0, 0, double.IsInfinity(w) ? root.DesiredSize.Width : w, double.IsInfinity(h) ? root.DesiredSize.Height : h));
-            if (inLayoutUpdated)
+            Rect slot = fe != null && !double.IsNaN(fe.Width) && !double.IsNaN(fe.Height) ? new Rect(0, 0, w, h)
+                : root.lastSlot ?? new Rect(0, 0, double.IsInfinity(w) ? root.DesiredSize.Width : w, double.IsInfinity(h) ? root.DesiredSize.Height : h);
+            root.Arrange(slot);
+            if (inLayoutUpdated || layoutChanges == before)
             {
                 return;
             }

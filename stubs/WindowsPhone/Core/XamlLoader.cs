@@ -74,7 +74,7 @@ namespace System.Windows.Markup
         public static object Load(XElement element, object component)
         {
             var loader = new XamlLoader(component);
-            object result = component ?? loader.Create(element);
+            object result = component ?? Activator.CreateInstance(ResolveType(element.Name.Namespace, element.Name.LocalName, element), true);
             var fe = result as FrameworkElement;
             if (fe != null)
             {
