@@ -100,30 +100,52 @@ namespace System.Windows.Media.Imaging
             int y0 = Math.Max(0, (int)Math.Floor(minY)), y1 = Math.Min(this.target.PixelHeight - 1, (int)Math.Ceiling(maxY));
             int alpha = (int)Math.Round(Math.Min(1, opacity) * 256);
             int[] dst = this.target.Pixels;
-            double kx = source == null ? 0 : source.PixelWidth / content.Width;
-            double ky = source == null ? 0 : source.PixelHeight / content.Height;
+            int[] src = source == null ? null : source.pixels;
+            int sw = source == null ? 0 : source.PixelWidth, sh = source == null ? 0 : source.PixelHeight;
+            double kx = source == null ? 0 : sw / content.Width;
+            double ky = source == null ? 0 : sh / content.Height;
             for (int y = y0; y <= y1; y++)
             {
-                for (int x = x0; x <= x1; x++)
+                // Local point of the row's first pixel centre; each step right adds (M11, M12).
+                double lx = (x0 + 0.5) * inv.M11 + (y + 0.5) * inv.M21 + inv.OffsetX;
+                double ly = (x0 + 0.5) * inv.M12 + (y + 0.5) * inv.M22 + inv.OffsetY;
+                double lo = 0, hi = x1 - x0 + 1;
+                if (!Span(lx, inv.M11, clip.Left, clip.Right, ref lo, ref hi) || !Span(ly, inv.M12, clip.Top, clip.Bottom, ref lo, ref hi))
                 {
-                    double lx = (x + 0.5) * inv.M11 + (y + 0.5) * inv.M21 + inv.OffsetX;
-                    double ly = (x + 0.5) * inv.M12 + (y + 0.5) * inv.M22 + inv.OffsetY;
-                    if (lx < clip.Left || lx >= clip.Right || ly < clip.Top || ly >= clip.Bottom)
+                    continue;
+                }
+
+                int first = x0 + (int)Math.Ceiling(lo), last = x0 + (int)Math.Ceiling(hi) - 1;
+                double u = (lx + (first - x0) * inv.M11 - content.X) * kx, du = inv.M11 * kx;
+                double v = (ly + (first - x0) * inv.M12 - content.Y) * ky, dv = inv.M12 * ky;
+                for (int x = first, i = y * width + first; x <= last; x++, i++, u += du, v += dv)
+                {
+                    int pixel = color;
+                    if (src != null)
                     {
-                        continue;
+                        int iu = (int)u, iv = (int)v;
+                        pixel = src[(iv < 0 ? 0 : iv >= sh ? sh - 1 : iv) * sw + (iu < 0 ? 0 : iu >= sw ? sw - 1 : iu)];
                     }
 
-                    int src = color;
-                    if (source != null)
-                    {
-                        int sx = Math.Min(source.PixelWidth - 1, (int)((lx - content.X) * kx));
-                        int sy = Math.Min(source.PixelHeight - 1, (int)((ly - content.Y) * ky));
-                        src = source.pixels[sy * source.PixelWidth + sx];
-                    }
-
-                    dst[y * width + x] = Blend(src, dst[y * width + x], alpha);
+                    dst[i] = alpha == 256 && (uint)pixel >= 0xFF000000 ? pixel : Blend(pixel, dst[i], alpha);
                 }
             }
+        }
+
+        /// <summary>
+        /// Narrows [lo, hi) to the steps t where start + t * step lies in [min, max); false when none do.
+        /// </summary>
+        private static bool Span(double start, double step, double min, double max, ref double lo, ref double hi)
+        {
+            if (Math.Abs(step) < 1e-12)
+            {
+                return start >= min && start < max && lo < hi;
+            }
+
+            double a = (min - start) / step, b = (max - start) / step;
+            lo = Math.Max(lo, Math.Min(a, b));
+            hi = Math.Min(hi, Math.Max(a, b));
+            return Math.Ceiling(lo) < hi;
         }
 
         /// <summary>
