@@ -47,6 +47,8 @@ namespace SocialServer
         private static readonly Dictionary<string, string[]> requestTokens = new Dictionary<string, string[]>();
         private static readonly List<FacebookAlbum> albums = new List<FacebookAlbum>();
         private static string store;
+        private static long lastId;
+        private static readonly JsonSerializerOptions json = new JsonSerializerOptions { Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
         private static readonly object user = new { id = "100000000000001", name = "Stand-in User", first_name = "Stand-in", last_name = "User", link = "https://www.facebook.com/standin.user" };
         private static readonly object weiboUser = new { id = 1000000001, idstr = "1000000001", screen_name = "standin_user", name = "Stand-in User" };
         private static readonly object twitterUser = new { id = 1000000002, id_str = "1000000002", name = "Stand-in User", screen_name = "standin_user", url = "https://twitter.com/standin_user" };
@@ -350,7 +352,7 @@ namespace SocialServer
 
         private static Post Keep(string service, string album, string message, byte[] data)
         {
-            string id = DateTime.UtcNow.Ticks.ToString() + RandomNumberGenerator.GetInt32(100, 999);
+            string id = NewId();
             string ext = data.Length > 1 && data[0] == 0xFF && data[1] == 0xD8 ? ".jpg" : data.Length > 1 && data[0] == 0x89 && data[1] == 'P' ? ".png" : ".bin";
             Directory.CreateDirectory(Path.Combine(store, service));
             var post = new Post { Service = service, Album = album, Id = id, Message = message, File = Path.Combine(store, service, id + ext), Created = DateTime.UtcNow };
@@ -361,7 +363,8 @@ namespace SocialServer
 
         private static string NewId()
         {
-            return DateTime.UtcNow.Ticks.ToString();
+            lastId = Math.Max(lastId + 1, DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
+            return lastId.ToString();
         }
 
         private static string Time(DateTime time)
@@ -371,7 +374,7 @@ namespace SocialServer
 
         private static HttpResponse Json(object value)
         {
-            return new HttpResponse(200, "application/json", JsonSerializer.Serialize(value));
+            return new HttpResponse(200, "application/json", JsonSerializer.Serialize(value, json));
         }
 
         private static HttpResponse Page(int status, string text)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Microsoft.Live;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Threading;
 using System.Windows;
 
