@@ -110,7 +110,7 @@ namespace Microsoft.Live
         {
             if (path == "me")
             {
-                return new Dictionary<string, object> { { "id", "standin" }, { "name", "Stand-in User" }, { "first_name", "Stand-in" }, { "last_name", "User" }, { "link", "https://profile.live.com/" }, { "gender", null }, { "locale", "en_US" } };
+                return new Dictionary<string, object> { { "id", "standin" }, { "name", "Stand-in User" }, { "first_name", "Stand-in" }, { "last_name", "User" }, { "link", "https://profile.live.com/" } };
             }
             Directory.CreateDirectory(StoreFolder);
             var root = new DirectoryInfo(StoreFolder);

@@ -12,7 +12,7 @@ using System.Text.Json;
 namespace SocialServer
 {
     /// <summary>
-    /// A photo posted to one of the services, its bytes in File under the store folder.
+    /// A photo posted to one of the services (Album: the Facebook album's id), its bytes in File.
     /// </summary>
     public class Post
     {
@@ -21,16 +21,6 @@ namespace SocialServer
         public string Id { get; set; }
         public string Message { get; set; }
         public string File { get; set; }
-        public DateTime Created { get; set; }
-    }
-
-    internal class FacebookAlbum
-    {
-        public string Id;
-        public string Name;
-        public string Owner;
-        public DateTime Created;
-        public List<Post> Photos = new List<Post>();
     }
 
     /// <summary>
@@ -45,13 +35,12 @@ namespace SocialServer
         private static readonly Dictionary<string, string[]> codes = new Dictionary<string, string[]>();
         private static readonly Dictionary<string, string[]> tokens = new Dictionary<string, string[]>();
         private static readonly Dictionary<string, string[]> requestTokens = new Dictionary<string, string[]>();
-        private static readonly List<FacebookAlbum> albums = new List<FacebookAlbum>();
+        private static readonly Dictionary<string, string> albums = new Dictionary<string, string>();
         private static string store;
         private static long lastId;
         private static readonly JsonSerializerOptions json = new JsonSerializerOptions { Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
         private static readonly object user = new { id = "100000000000001", name = "Stand-in User", first_name = "Stand-in", last_name = "User", link = "https://www.facebook.com/standin.user" };
-        private static readonly object weiboUser = new { id = 1000000001, idstr = "1000000001", screen_name = "standin_user", name = "Stand-in User" };
-        private static readonly object twitterUser = new { id = 1000000002, id_str = "1000000002", name = "Stand-in User", screen_name = "standin_user", url = "https://twitter.com/standin_user" };
+        private static readonly object twitterUser = new { id_str = "1000000002", name = "Stand-in User", screen_name = "standin_user" };
 
         internal static void Open(string folder)
         {
@@ -119,19 +108,15 @@ namespace SocialServer
             }
             if (request.Method == "GET" && path == "/me/albums")
             {
-                return Json(new { data = albums.Select(a => new { id = a.Id, from = new { name = "Stand-in User", id = "100000000000001" }, name = a.Name, count = a.Photos.Count, link = "https://www.facebook.com/album.php?fbid=" + a.Id, type = "app", created_time = Time(a.Created), updated_time = Time(a.Photos.Count > 0 ? a.Photos.Last().Created : a.Created) }) });
+                return Json(new { data = albums.Select(a => new { id = a.Key, name = a.Value, count = Posts.Count(p => p.Album == a.Key), type = "app" }) });
             }
             if (segments.Length == 2 && segments[1] == "photos")
             {
-                var album = albums.Find(a => a.Id == segments[0]);
+                string album = albums.ContainsKey(segments[0]) ? segments[0] : null;
                 if (segments[0] == "me" && request.Method == "POST")
                 {
-                    album = albums.Find(a => a.Owner == token[2]);
-                    if (album == null)
-                    {
-                        album = new FacebookAlbum { Id = NewId(), Name = token[2] + " Photos", Owner = token[2], Created = DateTime.UtcNow };
-                        albums.Add(album);
-                    }
+                    album = albums.FirstOrDefault(a => a.Value == token[2] + " Photos").Key ?? NewId();
+                    albums[album] = token[2] + " Photos";
                 }
                 if (album == null)
                 {
@@ -139,7 +124,7 @@ namespace SocialServer
                 }
                 if (request.Method == "GET")
                 {
-                    return Json(new { data = album.Photos.Select(p => new { id = p.Id, from = new { name = "Stand-in User", id = "100000000000001" }, name = p.Message, picture = "https://graph.facebook.com/" + p.Id + "/picture", source = "https://graph.facebook.com/" + p.Id + "/picture", link = "https://www.facebook.com/photo.php?fbid=" + p.Id, size = (int)new FileInfo(p.File).Length, created_time = Time(p.Created), updated_time = Time(p.Created) }) });
+                    return Json(new { data = Posts.Where(p => p.Album == album).Select(p => new { id = p.Id, name = p.Message, source = new Uri(p.File).AbsoluteUri }) });
                 }
                 var parts = request.Parts();
                 var file = parts.Values.FirstOrDefault(p => p.Item1 != null);
@@ -147,17 +132,8 @@ namespace SocialServer
                 {
                     return FacebookError(324, "Requires upload file");
                 }
-                var post = Keep("facebook", album.Name, parts.ContainsKey("message") ? Encoding.UTF8.GetString(parts["message"].Item2) : null, file.Item2);
-                album.Photos.Add(post);
+                var post = Keep("facebook", album, parts.ContainsKey("message") ? Encoding.UTF8.GetString(parts["message"].Item2) : null, file.Item2);
                 return Json(new { id = post.Id, post_id = "100000000000001_" + post.Id });
-            }
-            if (request.Method == "GET" && segments.Length == 2 && segments[1] == "picture")
-            {
-                var photo = Posts.Find(p => p.Service == "facebook" && p.Id == segments[0]);
-                if (photo != null)
-                {
-                    return new HttpResponse(200, "image/jpeg", string.Empty) { Body = File.ReadAllBytes(photo.File) };
-                }
             }
             return FacebookError(100, "Unknown path components: " + path);
         }
@@ -175,8 +151,7 @@ namespace SocialServer
                 {
                     return WeiboError(400, 21325, "invalid_grant", path);
                 }
-                string uid = "1000000001";
-                return Json(new { access_token = Issue("weibo", string.Empty, form["client_id"]), remind_in = "157679999", expires_in = 157679999, uid = uid });
+                return Json(new { access_token = Issue("weibo", string.Empty, form["client_id"]), remind_in = "157679999", expires_in = 157679999, uid = "1000000001" });
             }
             if (path == "/2/statuses/upload.json" && request.Method == "POST")
             {
@@ -192,7 +167,7 @@ namespace SocialServer
                     return WeiboError(400, 10016, "miss required parameter (status, pic)", path);
                 }
                 var post = Keep("weibo", null, Encoding.UTF8.GetString(parts["status"].Item2), parts["pic"].Item2);
-                return Json(new { created_at = post.Created.ToString("ddd MMM dd HH:mm:ss +0000 yyyy"), id = long.Parse(post.Id), idstr = post.Id, text = post.Message, original_pic = "https://api.weibo.com/pic/" + post.Id, user = weiboUser });
+                return Json(new { id = long.Parse(post.Id), idstr = post.Id, text = post.Message, original_pic = new Uri(post.File).AbsoluteUri });
             }
             return WeiboError(404, 10014, "Request api not found!", path);
         }
@@ -220,20 +195,16 @@ namespace SocialServer
                     return Page(401, "Invalid request token.");
                 }
                 rt[2] = RandomNumberGenerator.GetInt32(1000000, 9999999).ToString();
-                if (rt[3] != "oob")
-                {
-                    return Redirect(rt[3] + (rt[3].Contains("?") ? "&" : "?") + "oauth_token=" + request.Query["oauth_token"] + "&oauth_verifier=" + rt[2]);
-                }
                 return Page(200, "You've granted access to " + rt[1] + "! Next, return to " + rt[1] + " and enter this PIN to complete the authorization process: <kbd id=\"oauth_pin\"><code>" + rt[2] + "</code></kbd>");
             }
             if (path == "/oauth/request_token" && request.Method == "POST")
             {
-                if (!oauth.ContainsKey("oauth_callback") || !Signed(request, oauth, string.Empty))
+                if (oauth.GetValueOrDefault("oauth_callback") != "oob" || !Signed(request, oauth, string.Empty))
                 {
                     return TwitterError(32, "Could not authenticate you.");
                 }
                 string token = Guid.NewGuid().ToString("N"), secret = Guid.NewGuid().ToString("N");
-                requestTokens[token] = new[] { secret, oauth["oauth_consumer_key"], null, oauth["oauth_callback"] };
+                requestTokens[token] = new[] { secret, oauth["oauth_consumer_key"], null };
                 return new HttpResponse(200, "text/html", "oauth_token=" + token + "&oauth_token_secret=" + secret + "&oauth_callback_confirmed=true");
             }
             if (path == "/oauth/access_token" && request.Method == "POST")
@@ -269,12 +240,12 @@ namespace SocialServer
                 var parts = request.Parts();
                 if (!parts.ContainsKey("media[]") || parts["media[]"].Item2.Length == 0)
                 {
-                    return new HttpResponse(403, "application/json", "{\"errors\":[{\"code\":195,\"message\":\"Missing or invalid url parameter.\"}]}");
+                    return TwitterError(195, "Missing or invalid url parameter.");
                 }
                 var post = Keep("twitter", null, parts.ContainsKey("status") ? Encoding.UTF8.GetString(parts["status"].Item2) : string.Empty, parts["media[]"].Item2);
-                return Json(new { created_at = post.Created.ToString("ddd MMM dd HH:mm:ss +0000 yyyy"), id = long.Parse(post.Id), id_str = post.Id, text = post.Message, entities = new { media = new[] { new { id_str = post.Id, media_url_https = "https://pbs.twimg.com/media/" + post.Id + ".jpg", type = "photo" } } }, user = twitterUser });
+                return Json(new { id = long.Parse(post.Id), id_str = post.Id, text = post.Message, entities = new { media = new[] { new { media_url_https = new Uri(post.File).AbsoluteUri, type = "photo" } } } });
             }
-            return new HttpResponse(404, "application/json", "{\"errors\":[{\"code\":34,\"message\":\"Sorry, that page does not exist.\"}]}");
+            return TwitterError(34, "Sorry, that page does not exist.");
         }
 
         /// <summary>
@@ -355,7 +326,7 @@ namespace SocialServer
             string id = NewId();
             string ext = data.Length > 1 && data[0] == 0xFF && data[1] == 0xD8 ? ".jpg" : data.Length > 1 && data[0] == 0x89 && data[1] == 'P' ? ".png" : ".bin";
             Directory.CreateDirectory(Path.Combine(store, service));
-            var post = new Post { Service = service, Album = album, Id = id, Message = message, File = Path.Combine(store, service, id + ext), Created = DateTime.UtcNow };
+            var post = new Post { Service = service, Album = album, Id = id, Message = message, File = Path.Combine(store, service, id + ext) };
             File.WriteAllBytes(post.File, data);
             Posts.Add(post);
             return post;
@@ -365,11 +336,6 @@ namespace SocialServer
         {
             lastId = Math.Max(lastId + 1, DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
             return lastId.ToString();
-        }
-
-        private static string Time(DateTime time)
-        {
-            return time.ToString("yyyy-MM-ddTHH:mm:ss+0000");
         }
 
         private static HttpResponse Json(object value)

@@ -218,26 +218,9 @@ namespace SocialServer
 
         private static byte[] ReadBody(Stream stream, HttpRequest request)
         {
-            var body = new MemoryStream();
-            if (request.Header("Transfer-Encoding").Equals("chunked", StringComparison.OrdinalIgnoreCase))
-            {
-                int size;
-                while ((size = Convert.ToInt32(ReadLine(stream).Split(';')[0], 16)) > 0)
-                {
-                    var chunk = new byte[size];
-                    stream.ReadExactly(chunk, 0, size);
-                    body.Write(chunk, 0, size);
-                    ReadLine(stream);
-                }
-                ReadHead(stream);
-            }
-            else if (request.Header("Content-Length").Length > 0)
-            {
-                var all = new byte[int.Parse(request.Header("Content-Length"))];
-                stream.ReadExactly(all, 0, all.Length);
-                body.Write(all, 0, all.Length);
-            }
-            return body.ToArray();
+            var body = new byte[request.Header("Content-Length").Length > 0 ? int.Parse(request.Header("Content-Length")) : 0];
+            stream.ReadExactly(body, 0, body.Length);
+            return body;
         }
     }
 
