@@ -12,6 +12,32 @@ using FaceMASK.Common;
 namespace FaceMASK.Mask
 {
     /// <summary>
+    /// A template from the template list, applied to a mask
+    /// </summary>
+    public abstract class TemplateBase
+    {
+        protected TemplateItem data;
+
+        public TemplateBase(TemplateItem item)
+        {
+            this.data = item;
+        }
+
+        /// <summary>
+        /// Gets the template name, which FaceWrapper.Template records
+        /// </summary>
+        public string Name
+        {
+            get { return this.data.Name; }
+        }
+
+        /// <summary>
+        /// Dresses the mask control with this template
+        /// </summary>
+        public abstract void Apply(MaskControl control, Image<byte> source, ImageTransform transform);
+    }
+
+    /// <summary>
     /// Wraps a face with the state of its mask
     /// </summary>
     public class FaceWrapper
