@@ -78,6 +78,21 @@ namespace FaceMASK
             photoChooserTask.Show();
         }
 
+        private void SettingButton_Click(object sender, RoutedEventArgs e)
+        {
+            this.NavigationService.Navigate(new Uri("/SettingPage.xaml", UriKind.Relative));
+        }
+
+        private void HelpButton_Click(object sender, RoutedEventArgs e)
+        {
+            this.NavigationService.Navigate(new Uri("/Help.xaml", UriKind.Relative));
+        }
+
+        private void AboutButton_Click(object sender, RoutedEventArgs e)
+        {
+            this.NavigationService.Navigate(new Uri("/About.xaml", UriKind.Relative));
+        }
+
         private void NavigationService_Navigated(object sender, NavigationEventArgs e)
         {
             if (this.chosenPhoto != null)

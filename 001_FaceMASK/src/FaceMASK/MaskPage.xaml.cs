@@ -847,7 +847,7 @@ namespace FaceMASK
                         string reminder;
                         // The message is only shown if this page is still the current page when
                         // the callback runs.
-                        if (NavigationService.CurrentSource.OriginalString != Strings.MaskPageName)
+                        if (NavigationService.CurrentSource.OriginalString != ConstantHelper.MaskPageUri)
                             return;
                         reminder = Strings.noneFaceDetectionState;
                         if (MessageBoxResult.OK == MessageBox.Show(reminder))
