@@ -30,11 +30,6 @@ namespace System.Windows
         {
         }
 
-        public PropertyMetadata(PropertyChangedCallback propertyChangedCallback)
-            : this(null, propertyChangedCallback)
-        {
-        }
-
         public PropertyMetadata(object defaultValue, PropertyChangedCallback propertyChangedCallback)
         {
             this.DefaultValue = defaultValue;
@@ -70,11 +65,6 @@ namespace System.Windows
 
         internal PropertyMetadata Metadata { get; private set; }
 
-        public PropertyMetadata GetMetadata(Type forType)
-        {
-            return this.Metadata;
-        }
-
         public static DependencyProperty Register(string name, Type propertyType, Type ownerType, PropertyMetadata typeMetadata)
         {
             return new DependencyProperty(name, propertyType, ownerType, typeMetadata);
@@ -95,11 +85,6 @@ namespace System.Windows
             get { return Deployment.Current.Dispatcher; }
         }
 
-        public bool CheckAccess()
-        {
-            return this.Dispatcher.CheckAccess();
-        }
-
         public object GetValue(DependencyProperty dp)
         {
             object value;
@@ -108,44 +93,14 @@ namespace System.Windows
                 return value;
             }
 
-            return this.GetDefaultValue(dp);
-        }
-
-        public object ReadLocalValue(DependencyProperty dp)
-        {
-            object value;
-            return this.values.TryGetValue(dp, out value) ? value : DependencyProperty.UnsetValue;
+            return dp.Metadata.DefaultValue;
         }
 
         public void SetValue(DependencyProperty dp, object value)
         {
-            if (value == DependencyProperty.UnsetValue)
-            {
-                this.ClearValue(dp);
-                return;
-            }
-
             object old = this.GetValue(dp);
             this.values[dp] = value;
             this.Changed(dp, old, value);
-        }
-
-        public void ClearValue(DependencyProperty dp)
-        {
-            object old = this.GetValue(dp);
-            if (this.values.Remove(dp))
-            {
-                this.Changed(dp, old, this.GetValue(dp));
-            }
-        }
-
-        internal virtual object GetDefaultValue(DependencyProperty dp)
-        {
-            return dp.Metadata.DefaultValue;
-        }
-
-        internal virtual void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
-        {
         }
 
         private void Changed(DependencyProperty dp, object old, object value)
@@ -155,11 +110,9 @@ namespace System.Windows
                 return;
             }
 
-            var e = new DependencyPropertyChangedEventArgs(dp, old, value);
-            this.OnPropertyChanged(e);
             if (dp.Metadata.PropertyChangedCallback != null)
             {
-                dp.Metadata.PropertyChangedCallback(this, e);
+                dp.Metadata.PropertyChangedCallback(this, new DependencyPropertyChangedEventArgs(dp, old, value));
             }
         }
     }

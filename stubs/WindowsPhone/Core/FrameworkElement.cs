@@ -17,8 +17,6 @@ namespace System.Windows
         {
             this.Width = double.NaN;
             this.Height = double.NaN;
-            this.MaxWidth = double.PositiveInfinity;
-            this.MaxHeight = double.PositiveInfinity;
             this.HorizontalAlignment = HorizontalAlignment.Stretch;
             this.VerticalAlignment = VerticalAlignment.Stretch;
         }
@@ -32,14 +30,6 @@ namespace System.Windows
         public double Width { get; set; }
 
         public double Height { get; set; }
-
-        public double MinWidth { get; set; }
-
-        public double MinHeight { get; set; }
-
-        public double MaxWidth { get; set; }
-
-        public double MaxHeight { get; set; }
 
         public double ActualWidth
         {
@@ -189,14 +179,10 @@ namespace System.Windows
             double mh = m.Top + m.Bottom;
             double w = Math.Max(0, availableSize.Width - mw);
             double h = Math.Max(0, availableSize.Height - mh);
-            w = Limit(double.IsNaN(this.Width) ? w : this.Width, this.MinWidth, this.MaxWidth);
-            h = Limit(double.IsNaN(this.Height) ? h : this.Height, this.MinHeight, this.MaxHeight);
-            Size content = this.MeasureOverride(new Size(w, h));
-            double dw = Limit(double.IsNaN(this.Width) ? content.Width : this.Width, this.MinWidth, this.MaxWidth);
-            double dh = Limit(double.IsNaN(this.Height) ? content.Height : this.Height, this.MinHeight, this.MaxHeight);
-            dw = Math.Min(dw + mw, availableSize.Width);
-            dh = Math.Min(dh + mh, availableSize.Height);
-            return new Size(Math.Max(0, dw), Math.Max(0, dh));
+            Size content = this.MeasureOverride(new Size(double.IsNaN(this.Width) ? w : this.Width, double.IsNaN(this.Height) ? h : this.Height));
+            double dw = double.IsNaN(this.Width) ? content.Width : this.Width;
+            double dh = double.IsNaN(this.Height) ? content.Height : this.Height;
+            return new Size(Math.Max(0, Math.Min(dw + mw, availableSize.Width)), Math.Max(0, Math.Min(dh + mh, availableSize.Height)));
         }
 
         internal override Size ArrangeCore(Rect finalRect, out Point offset)
@@ -206,10 +192,8 @@ namespace System.Windows
             double slotH = Math.Max(0, finalRect.Height - m.Top - m.Bottom);
             double desW = Math.Max(0, this.DesiredSize.Width - m.Left - m.Right);
             double desH = Math.Max(0, this.DesiredSize.Height - m.Top - m.Bottom);
-            double w = this.HorizontalAlignment == HorizontalAlignment.Stretch && double.IsNaN(this.Width) ? slotW : Math.Min(desW, slotW);
-            double h = this.VerticalAlignment == VerticalAlignment.Stretch && double.IsNaN(this.Height) ? slotH : Math.Min(desH, slotH);
-            w = Limit(double.IsNaN(this.Width) ? w : this.Width, this.MinWidth, this.MaxWidth);
-            h = Limit(double.IsNaN(this.Height) ? h : this.Height, this.MinHeight, this.MaxHeight);
+            double w = !double.IsNaN(this.Width) ? this.Width : this.HorizontalAlignment == HorizontalAlignment.Stretch ? slotW : Math.Min(desW, slotW);
+            double h = !double.IsNaN(this.Height) ? this.Height : this.VerticalAlignment == VerticalAlignment.Stretch ? slotH : Math.Min(desH, slotH);
             Size size = this.ArrangeOverride(new Size(w, h));
             double x = finalRect.X + m.Left + Align(slotW - size.Width, (int)this.HorizontalAlignment);
             double y = finalRect.Y + m.Top + Align(slotH - size.Height, (int)this.VerticalAlignment);
@@ -245,11 +229,6 @@ namespace System.Windows
                     this.Unloaded(this, new RoutedEventArgs { OriginalSource = this });
                 }
             }
-        }
-
-        private static double Limit(double value, double min, double max)
-        {
-            return Math.Max(min, Math.Min(max, value));
         }
 
         /// <summary>

@@ -73,15 +73,6 @@ namespace System.Windows.Controls
     {
         public static readonly DependencyProperty LeftProperty = DependencyProperty.RegisterAttached("Left", typeof(double), typeof(Canvas), new PropertyMetadata(0.0));
         public static readonly DependencyProperty TopProperty = DependencyProperty.RegisterAttached("Top", typeof(double), typeof(Canvas), new PropertyMetadata(0.0));
-        public static readonly DependencyProperty ZIndexProperty = DependencyProperty.RegisterAttached("ZIndex", typeof(int), typeof(Canvas), new PropertyMetadata(0));
-
-        /// <summary>
-        /// Children by ZIndex, then in order.
-        /// </summary>
-        public override IEnumerable<UIElement> VisualChildren
-        {
-            get { return this.Children.OrderBy(c => GetZIndex(c)); }
-        }
 
         public static double GetLeft(UIElement element)
         {
@@ -101,16 +92,6 @@ namespace System.Windows.Controls
         public static void SetTop(UIElement element, double length)
         {
             element.SetValue(TopProperty, length);
-        }
-
-        public static int GetZIndex(UIElement element)
-        {
-            return (int)element.GetValue(ZIndexProperty);
-        }
-
-        public static void SetZIndex(UIElement element, int value)
-        {
-            element.SetValue(ZIndexProperty, value);
         }
 
         protected override Size MeasureOverride(Size availableSize)
@@ -181,14 +162,9 @@ namespace System.Windows.Controls
         public RowDefinition()
         {
             this.Height = new GridLength(1, GridUnitType.Star);
-            this.MaxHeight = double.PositiveInfinity;
         }
 
         public GridLength Height { get; set; }
-
-        public double MinHeight { get; set; }
-
-        public double MaxHeight { get; set; }
 
         public double ActualHeight { get; internal set; }
     }
@@ -198,14 +174,9 @@ namespace System.Windows.Controls
         public ColumnDefinition()
         {
             this.Width = new GridLength(1, GridUnitType.Star);
-            this.MaxWidth = double.PositiveInfinity;
         }
 
         public GridLength Width { get; set; }
-
-        public double MinWidth { get; set; }
-
-        public double MaxWidth { get; set; }
 
         public double ActualWidth { get; internal set; }
     }
@@ -222,11 +193,6 @@ namespace System.Windows.Controls
     {
         public static readonly DependencyProperty RowProperty = DependencyProperty.RegisterAttached("Row", typeof(int), typeof(Grid), new PropertyMetadata(0));
         public static readonly DependencyProperty ColumnProperty = DependencyProperty.RegisterAttached("Column", typeof(int), typeof(Grid), new PropertyMetadata(0));
-        public static readonly DependencyProperty RowSpanProperty = DependencyProperty.RegisterAttached("RowSpan", typeof(int), typeof(Grid), new PropertyMetadata(1));
-        public static readonly DependencyProperty ColumnSpanProperty = DependencyProperty.RegisterAttached("ColumnSpan", typeof(int), typeof(Grid), new PropertyMetadata(1));
-
-        private double[] autoCols = new double[0];
-        private double[] autoRows = new double[0];
 
         public Grid()
         {
@@ -258,62 +224,37 @@ namespace System.Windows.Controls
             element.SetValue(ColumnProperty, value);
         }
 
-        public static int GetRowSpan(FrameworkElement element)
-        {
-            return (int)element.GetValue(RowSpanProperty);
-        }
-
-        public static void SetRowSpan(FrameworkElement element, int value)
-        {
-            element.SetValue(RowSpanProperty, value);
-        }
-
-        public static int GetColumnSpan(FrameworkElement element)
-        {
-            return (int)element.GetValue(ColumnSpanProperty);
-        }
-
-        public static void SetColumnSpan(FrameworkElement element, int value)
-        {
-            element.SetValue(ColumnSpanProperty, value);
-        }
-
+        /// <summary>
+        /// Measures each child in its cell (pixel tracks at their size, others open), then again at the tracks' sizes;
+        /// asks for pixel and auto tracks plus the content of star tracks.
+        /// </summary>
         protected override Size MeasureOverride(Size availableSize)
         {
-            var cols = this.Columns();
-            var rows = this.Rows();
-
-            // First pass: each child in its cells, with pixel tracks at their size and the others open.
+            var cols = this.Tracks(true);
+            var rows = this.Tracks(false);
             foreach (var child in this.Children)
             {
-                child.Measure(new Size(
-                    Extent(cols, Clamp((int)child.GetValue(ColumnProperty), cols.Count), GetSpan(child, ColumnSpanProperty), availableSize.Width),
-                    Extent(rows, Clamp((int)child.GetValue(RowProperty), rows.Count), GetSpan(child, RowSpanProperty), availableSize.Height)));
+                GridLength c = cols[this.Cell(child, cols.Count, true)];
+                GridLength r = rows[this.Cell(child, rows.Count, false)];
+                child.Measure(new Size(c.IsAbsolute ? c.Value : availableSize.Width, r.IsAbsolute ? r.Value : availableSize.Height));
             }
 
-            this.autoCols = this.ContentSizes(cols, true);
-            this.autoRows = this.ContentSizes(rows, false);
-            double[] colSizes = Solve(cols, this.autoCols, availableSize.Width);
-            double[] rowSizes = Solve(rows, this.autoRows, availableSize.Height);
-
-            // Second pass: each child at its final cell size, so star cells constrain their content.
+            double[] colSizes = this.Solve(cols, availableSize.Width, true);
+            double[] rowSizes = this.Solve(rows, availableSize.Height, false);
             foreach (var child in this.Children)
             {
-                int c = Clamp((int)child.GetValue(ColumnProperty), cols.Count);
-                int r = Clamp((int)child.GetValue(RowProperty), rows.Count);
-                child.Measure(new Size(Sum(colSizes, c, GetSpan(child, ColumnSpanProperty)), Sum(rowSizes, r, GetSpan(child, RowSpanProperty))));
+                child.Measure(new Size(colSizes[this.Cell(child, cols.Count, true)], rowSizes[this.Cell(child, rows.Count, false)]));
             }
 
-            // Star tracks ask only for their content.
-            return new Size(Sum(Solve(cols, this.autoCols, double.PositiveInfinity), 0, cols.Count), Sum(Solve(rows, this.autoRows, double.PositiveInfinity), 0, rows.Count));
+            return new Size(this.Solve(cols, double.PositiveInfinity, true).Sum(), this.Solve(rows, double.PositiveInfinity, false).Sum());
         }
 
         protected override Size ArrangeOverride(Size finalSize)
         {
-            var cols = this.Columns();
-            var rows = this.Rows();
-            double[] colSizes = Solve(cols, this.autoCols.Length == cols.Count ? this.autoCols : new double[cols.Count], finalSize.Width);
-            double[] rowSizes = Solve(rows, this.autoRows.Length == rows.Count ? this.autoRows : new double[rows.Count], finalSize.Height);
+            var cols = this.Tracks(true);
+            var rows = this.Tracks(false);
+            double[] colSizes = this.Solve(cols, finalSize.Width, true);
+            double[] rowSizes = this.Solve(rows, finalSize.Height, false);
             for (int i = 0; i < this.ColumnDefinitions.Count; i++)
             {
                 this.ColumnDefinitions[i].ActualWidth = colSizes[i];
@@ -326,104 +267,22 @@ namespace System.Windows.Controls
 
             foreach (var child in this.Children)
             {
-                int c = Clamp((int)child.GetValue(ColumnProperty), cols.Count);
-                int r = Clamp((int)child.GetValue(RowProperty), rows.Count);
-                child.Arrange(new Rect(
-                    Sum(colSizes, 0, c),
-                    Sum(rowSizes, 0, r),
-                    Sum(colSizes, c, GetSpan(child, ColumnSpanProperty)),
-                    Sum(rowSizes, r, GetSpan(child, RowSpanProperty))));
+                int c = this.Cell(child, cols.Count, true);
+                int r = this.Cell(child, rows.Count, false);
+                child.Arrange(new Rect(colSizes.Take(c).Sum(), rowSizes.Take(r).Sum(), colSizes[c], rowSizes[r]));
             }
 
             return finalSize;
         }
 
-        private static int GetSpan(UIElement child, DependencyProperty spanProperty)
+        private int Cell(UIElement child, int count, bool column)
         {
-            return Math.Max(1, (int)child.GetValue(spanProperty));
+            return Math.Max(0, Math.Min(count - 1, (int)child.GetValue(column ? ColumnProperty : RowProperty)));
         }
 
-        private static int Clamp(int index, int count)
+        private List<GridLength> Tracks(bool columns)
         {
-            return Math.Max(0, Math.Min(count - 1, index));
-        }
-
-        private static double Sum(double[] sizes, int start, int count)
-        {
-            double sum = 0;
-            for (int i = start; i < Math.Min(sizes.Length, start + count); i++)
-            {
-                sum += sizes[i];
-            }
-
-            return sum;
-        }
-
-        /// <summary>
-        /// The room a child gets in the first measure pass: pixel tracks count their size, any other track leaves it open.
-        /// </summary>
-        private static double Extent(List<GridLength> tracks, int start, int span, double available)
-        {
-            double sum = 0;
-            for (int i = start; i < Math.Min(tracks.Count, start + span); i++)
-            {
-                if (!tracks[i].IsAbsolute)
-                {
-                    return available;
-                }
-
-                sum += tracks[i].Value;
-            }
-
-            return sum;
-        }
-
-        /// <summary>
-        /// Track sizes: pixel as given, auto at content, stars share what is left by weight (at content when unbounded).
-        /// </summary>
-        private static double[] Solve(List<GridLength> tracks, double[] content, double available)
-        {
-            var sizes = new double[tracks.Count];
-            double used = 0;
-            double stars = 0;
-            for (int i = 0; i < tracks.Count; i++)
-            {
-                if (tracks[i].IsStar)
-                {
-                    stars += tracks[i].Value;
-                    continue;
-                }
-
-                sizes[i] = tracks[i].IsAbsolute ? tracks[i].Value : content[i];
-                used += sizes[i];
-            }
-
-            double left = Math.Max(0, available - used);
-            for (int i = 0; i < tracks.Count; i++)
-            {
-                if (tracks[i].IsStar)
-                {
-                    sizes[i] = double.IsInfinity(available) ? content[i] : (stars > 0 ? left * tracks[i].Value / stars : 0);
-                }
-            }
-
-            return sizes;
-        }
-
-        private List<GridLength> Columns()
-        {
-            var list = this.ColumnDefinitions.Select(d => d.Width).ToList();
-            if (list.Count == 0)
-            {
-                list.Add(new GridLength(1, GridUnitType.Star));
-            }
-
-            return list;
-        }
-
-        private List<GridLength> Rows()
-        {
-            var list = this.RowDefinitions.Select(d => d.Height).ToList();
+            var list = columns ? this.ColumnDefinitions.Select(d => d.Width).ToList() : this.RowDefinitions.Select(d => d.Height).ToList();
             if (list.Count == 0)
             {
                 list.Add(new GridLength(1, GridUnitType.Star));
@@ -433,20 +292,32 @@ namespace System.Windows.Controls
         }
 
         /// <summary>
-        /// The largest desired size of the children that sit in one track only.
+        /// Track sizes: pixel as given, auto at the largest desired size of its children, stars share what is left by
+        /// weight (at their content when unbounded).
         /// </summary>
-        private double[] ContentSizes(List<GridLength> tracks, bool columns)
+        private double[] Solve(List<GridLength> tracks, double available, bool columns)
         {
-            var sizes = new double[tracks.Count];
+            var content = new double[tracks.Count];
             foreach (var child in this.Children)
             {
-                if (GetSpan(child, columns ? ColumnSpanProperty : RowSpanProperty) != 1)
-                {
-                    continue;
-                }
+                int i = this.Cell(child, tracks.Count, columns);
+                content[i] = Math.Max(content[i], columns ? child.DesiredSize.Width : child.DesiredSize.Height);
+            }
 
-                int i = Clamp((int)child.GetValue(columns ? ColumnProperty : RowProperty), tracks.Count);
-                sizes[i] = Math.Max(sizes[i], columns ? child.DesiredSize.Width : child.DesiredSize.Height);
+            var sizes = new double[tracks.Count];
+            double stars = tracks.Where(t => t.IsStar).Sum(t => t.Value);
+            for (int i = 0; i < tracks.Count; i++)
+            {
+                sizes[i] = tracks[i].IsAbsolute ? tracks[i].Value : tracks[i].IsAuto || double.IsInfinity(available) ? content[i] : 0;
+            }
+
+            double left = Math.Max(0, available - sizes.Sum());
+            for (int i = 0; i < tracks.Count; i++)
+            {
+                if (tracks[i].IsStar && !double.IsInfinity(available))
+                {
+                    sizes[i] = left * tracks[i].Value / stars;
+                }
             }
 
             return sizes;

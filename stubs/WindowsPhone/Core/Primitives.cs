@@ -1,6 +1,5 @@
 // Stand-in for Silverlight's geometry and layout value types (Point, Size, Rect, Thickness, GridLength, enums).
 using System;
-using System.Globalization;
 
 namespace System.Windows
 {
@@ -66,10 +65,6 @@ namespace System.Windows
             return this.X.GetHashCode() ^ this.Y.GetHashCode();
         }
 
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "{0},{1}", this.X, this.Y);
-        }
     }
 
     public struct Size
@@ -91,11 +86,6 @@ namespace System.Windows
         public static Size Empty
         {
             get { return new Size { width = double.NegativeInfinity, height = double.NegativeInfinity }; }
-        }
-
-        public bool IsEmpty
-        {
-            get { return this.width < 0; }
         }
 
         public double Width
@@ -130,10 +120,6 @@ namespace System.Windows
             return this.width.GetHashCode() ^ this.height.GetHashCode();
         }
 
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "{0},{1}", this.width, this.height);
-        }
     }
 
     public struct Rect
@@ -145,16 +131,6 @@ namespace System.Windows
             this.Y = y;
             this.Width = width;
             this.Height = height;
-        }
-
-        public Rect(Point location, Size size)
-            : this(location.X, location.Y, size.Width, size.Height)
-        {
-        }
-
-        public Rect(Point a, Point b)
-            : this(Math.Min(a.X, b.X), Math.Min(a.Y, b.Y), Math.Abs(a.X - b.X), Math.Abs(a.Y - b.Y))
-        {
         }
 
         public double X { get; set; }
@@ -185,15 +161,6 @@ namespace System.Windows
             get { return this.Y + this.Height; }
         }
 
-        public bool Contains(Point p)
-        {
-            return p.X >= this.X && p.Y >= this.Y && p.X <= this.Right && p.Y <= this.Bottom;
-        }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", this.X, this.Y, this.Width, this.Height);
-        }
     }
 
     public struct Thickness

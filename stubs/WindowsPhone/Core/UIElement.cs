@@ -11,7 +11,6 @@ namespace System.Windows
         private static readonly UIElement[] NoChildren = new UIElement[0];
         private static bool inLayoutUpdated;
         private static int layoutChanges;
-        private double opacity = 1.0;
         private Size? lastRoom;
         private Rect? lastSlot;
         private bool arranged;
@@ -19,6 +18,7 @@ namespace System.Windows
         public UIElement()
         {
             this.IsHitTestVisible = true;
+            this.Opacity = 1.0;
         }
 
         /// <summary>
@@ -39,19 +39,9 @@ namespace System.Windows
         /// </summary>
         public Point VisualOffset { get; private set; }
 
-        public Visibility Visibility
-        {
-            get { return this.visibility; }
-            set { this.visibility = value; }
-        }
+        public Visibility Visibility { get; set; }
 
-        private Visibility visibility;
-
-        public double Opacity
-        {
-            get { return this.opacity; }
-            set { this.opacity = value; }
-        }
+        public double Opacity { get; set; }
 
         public bool IsHitTestVisible { get; set; }
 
@@ -84,14 +74,6 @@ namespace System.Windows
             this.arranged = true;
             this.RenderSize = size;
             this.VisualOffset = offset;
-        }
-
-        public void InvalidateMeasure()
-        {
-        }
-
-        public void InvalidateArrange()
-        {
         }
 
         /// <summary>

@@ -12,30 +12,6 @@ using System.Xml.Linq;
 
 namespace System.Windows.Markup
 {
-    [AttributeUsage(AttributeTargets.Class, Inherited = true)]
-    public sealed class ContentPropertyAttribute : Attribute
-    {
-        public ContentPropertyAttribute(string name)
-        {
-            this.Name = name;
-        }
-
-        public string Name { get; private set; }
-    }
-
-    public class XamlParseException : Exception
-    {
-        public XamlParseException(string message)
-            : base(message)
-        {
-        }
-
-        public XamlParseException(string message, Exception innerException)
-            : base(message, innerException)
-        {
-        }
-    }
-
     public static class XamlReader
     {
         /// <summary>
@@ -49,7 +25,7 @@ namespace System.Windows.Markup
 
     /// <summary>
     /// One loader for XAML: elements by xmlns, attributes to properties, events to the root's methods,
-    /// attached and property elements, content properties, keyed resources, {StaticResource}, simple {Binding}.
+    /// attached and property elements, content properties, keyed resources, {StaticResource}; {Binding} is left unset.
     /// </summary>
     internal class XamlLoader
     {
@@ -163,7 +139,7 @@ namespace System.Windows.Markup
                     }
 
                     EventInfo evt = local.Contains('.') ? null : obj.GetType().GetEvent(local);
-                    object value = evt == null ? this.Markup(a.Value, obj, e) : null;
+                    object value = evt == null ? this.Markup(a.Value) : null;
                     if (evt != null)
                     {
                         this.Hook(obj, evt, a.Value);
@@ -246,7 +222,7 @@ namespace System.Windows.Markup
 
         private void AddContent(object obj, object value, XElement element = null)
         {
-            if (obj is IDictionary || (obj is IList && !(obj is UIElement)))
+            if (obj is ResourceDictionary || (obj is IList && !(obj is UIElement)))
             {
                 this.AddTo(obj, value, element);
                 return;
@@ -262,7 +238,7 @@ namespace System.Windows.Markup
             PropertyInfo prop = ContentProperty(obj.GetType());
             if (prop == null)
             {
-                throw new XamlParseException(obj.GetType().Name + " does not take content.");
+                throw new InvalidOperationException(obj.GetType().Name + " does not take content.");
             }
 
             object current = prop.GetValue(obj);
@@ -278,7 +254,7 @@ namespace System.Windows.Markup
 
         private void AddTo(object collection, object value, XElement element)
         {
-            var dictionary = collection as IDictionary;
+            var dictionary = collection as ResourceDictionary;
             if (dictionary != null)
             {
                 object key = element == null ? null : (string)element.Attribute(XName.Get("Key", XamlNs)) ?? (string)element.Attribute(XName.Get("Name", XamlNs));
@@ -297,12 +273,6 @@ namespace System.Windows.Markup
 
         private static PropertyInfo ContentProperty(Type type)
         {
-            var attr = type.GetCustomAttribute<ContentPropertyAttribute>(true);
-            if (attr != null)
-            {
-                return type.GetProperty(attr.Name);
-            }
-
             foreach (var name in new[] { "Children", "Content", "Child", "Items", "Text" })
             {
                 var prop = type.GetProperty(name);
@@ -325,7 +295,7 @@ namespace System.Windows.Markup
 
             if (handler == null)
             {
-                throw new XamlParseException("No method " + method + " for event " + evt.Name + ".");
+                throw new InvalidOperationException("No method " + method + " for event " + evt.Name + ".");
             }
 
             evt.AddEventHandler(obj, Delegate.CreateDelegate(evt.EventHandlerType, this.root, handler));
@@ -370,97 +340,17 @@ namespace System.Windows.Markup
         }
 
         /// <summary>
-        /// Resolves {StaticResource k}, {Binding ...} and {x:Null}; other text is returned as it is.
+        /// Resolves {StaticResource k} and {x:Null}; other extensions give UnsetValue (the property is left alone).
         /// </summary>
-        private object Markup(string text, object target, XElement scope)
+        private object Markup(string text)
         {
-            if (!text.StartsWith("{") || text.StartsWith("{}"))
+            if (!text.StartsWith("{"))
             {
-                return text.StartsWith("{}") ? text.Substring(2) : text;
+                return text;
             }
 
-            string body = text.Substring(1, text.Length - 2).Trim();
-            int space = body.IndexOf(' ');
-            string kind = space < 0 ? body : body.Substring(0, space);
-            var args = SplitArgs(space < 0 ? string.Empty : body.Substring(space + 1));
-            switch (kind)
-            {
-                case "StaticResource":
-                    return this.FindResource(args[0]);
-                case "x:Null":
-                    return null;
-                case "Binding":
-                    return this.Bind(args, target, scope);
-                default:
-                    return DependencyProperty.UnsetValue;
-            }
-        }
-
-        /// <summary>
-        /// A one-time binding: Path (positional or named) on Source, else on the target's DataContext; unset when there is nothing to read.
-        /// </summary>
-        private object Bind(List<string> args, object target, XElement scope)
-        {
-            string path = null;
-            object source = null;
-            foreach (var arg in args)
-            {
-                int eq = arg.IndexOf('=');
-                if (eq < 0)
-                {
-                    path = arg;
-                }
-                else if (arg.Substring(0, eq).Trim() == "Path")
-                {
-                    path = arg.Substring(eq + 1).Trim();
-                }
-                else if (arg.Substring(0, eq).Trim() == "Source")
-                {
-                    source = this.Markup(arg.Substring(eq + 1).Trim(), target, scope);
-                }
-            }
-
-            if (source == null && target is FrameworkElement)
-            {
-                source = ((FrameworkElement)target).DataContext;
-            }
-
-            foreach (var step in (path ?? string.Empty).Split(new[] { '.' }, StringSplitOptions.RemoveEmptyEntries))
-            {
-                var prop = source == null ? null : source.GetType().GetProperty(step);
-                source = prop == null ? null : prop.GetValue(source);
-            }
-
-            return source ?? DependencyProperty.UnsetValue;
-        }
-
-        private static List<string> SplitArgs(string text)
-        {
-            var args = new List<string>();
-            int depth = 0;
-            int start = 0;
-            for (int i = 0; i <= text.Length; i++)
-            {
-                if (i == text.Length || (text[i] == ',' && depth == 0))
-                {
-                    if (i > start)
-                    {
-                        args.Add(text.Substring(start, i - start).Trim());
-                    }
-
-                    start = i + 1;
-                }
-                else if (text[i] == '{')
-                {
-                    depth++;
-                }
-                else if (text[i] == '}')
-                {
-                    depth--;
-                }
-            }
-
-            return args;
+            string[] words = text.Trim('{', '}').Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            return words[0] == "StaticResource" ? this.FindResource(words[1]) : words[0] == "x:Null" ? null : DependencyProperty.UnsetValue;
         }
 
         /// <summary>
@@ -492,7 +382,7 @@ namespace System.Windows.Markup
                 return app.Resources[key];
             }
 
-            throw new XamlParseException("Cannot find a resource with the key " + key + ".");
+            throw new InvalidOperationException("Cannot find a resource with the key " + key + ".");
         }
 
         private object Convert(string s, Type type, XElement scope)
@@ -539,11 +429,6 @@ namespace System.Windows.Markup
             if (type == typeof(Point))
             {
                 return new Point(double.Parse(n[0], inv), double.Parse(n[1], inv));
-            }
-
-            if (type == typeof(Rect))
-            {
-                return new Rect(double.Parse(n[0], inv), double.Parse(n[1], inv), double.Parse(n[2], inv), double.Parse(n[3], inv));
             }
 
             if (type == typeof(Uri))
@@ -659,7 +544,7 @@ namespace System.Windows.Markup
 
             if (found == null)
             {
-                throw new XamlParseException("Unknown type " + name + " in " + uri + ".");
+                throw new InvalidOperationException("Unknown type " + name + " in " + uri + ".");
             }
 
             lock (TypeCache)
