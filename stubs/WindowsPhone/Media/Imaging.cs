@@ -131,18 +131,12 @@ namespace System.Windows.Media.Imaging
         }
 
         /// <summary>
-        /// Draws the element tree over the current pixels: the element at the bitmap's top-left
-        /// with its own RenderTransform, then the given transform.
+        /// Draws the element tree over the current pixels: the element at the bitmap's top-left,
+        /// mapped by the given transform (not by its own RenderTransform).
         /// </summary>
         public void Render(UIElement element, Transform transform)
         {
-            Matrix toBitmap = Matrix.RenderTransformOf(element);
-            if (transform != null)
-            {
-                toBitmap = Matrix.Multiply(toBitmap, transform.Value);
-            }
-
-            new ElementRenderer(this).Draw(element, toBitmap, 1.0);
+            new ElementRenderer(this).Draw(element, transform == null ? Matrix.Identity : transform.Value, 1.0);
         }
 
         public void Invalidate()

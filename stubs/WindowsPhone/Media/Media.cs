@@ -155,7 +155,7 @@ namespace System.Windows.Media
         /// <summary>
         /// The element's RenderTransform about its RenderTransformOrigin (identity when it has none).
         /// </summary>
-        public static Matrix RenderTransformOf(UIElement element)
+        private static Matrix RenderTransformOf(UIElement element)
         {
             if (element.RenderTransform == null)
             {
