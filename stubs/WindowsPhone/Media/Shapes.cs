@@ -6,9 +6,6 @@ namespace System.Windows.Shapes
 {
     public abstract class Shape : FrameworkElement
     {
-        public Brush Fill { get; set; }
-
-        public Brush Stroke { get; set; }
     }
 
     public sealed class Polygon : Shape
