@@ -203,7 +203,6 @@ namespace WindowsPhone.Host
         {
             this.Frame.DeviceOrientation = orientation;
             this.Frame.ShowPage(this.Page);
-            this.Frame.UpdateLayout();
             this.Pump();
         }
 
