@@ -24,9 +24,9 @@ namespace WindowsPhone.Host
     /// Touches: a named element is touched at its centre, on the topmost element of its subtree found there (else itself);
     /// a screen point on the topmost element there. An element is found there when it and its ancestors are Visible and
     /// IsHitTestVisible and it draws there (no visual children, or a Background). Nothing is touched when nothing is found.
-    /// A tap raises the gesture listeners' Tap on the element, then on its ancestors until one sets Handled, then Click on
-    /// the nearest enabled button (ButtonBase) among the element and its ancestors. Hold, drag and pinch go the same way
-    /// to the listeners only: Hold; DragStarted, one DragDelta, DragCompleted; PinchStarted, one PinchDelta, PinchCompleted.
+    /// A tap raises the gesture listeners' Tap on the element (as OriginalSource), then on its ancestors until one sets
+    /// Handled, then Click on the nearest enabled button (ButtonBase) among the element and its ancestors. Hold, drag and
+    /// pinch go the same way to the listeners only: Hold; one DragDelta; PinchStarted, one PinchDelta, PinchCompleted.
     /// </summary>
     public sealed class Phone
     {
@@ -144,22 +144,22 @@ namespace WindowsPhone.Host
 
         public bool Hold(string name)
         {
-            return this.Touch(name, (hit, p) => GestureService.Route(hit, new GestureEventArgs(p), l => l.HoldHandler));
+            return this.Touch(name, HoldAt);
         }
 
         public bool Hold(double x, double y)
         {
-            return this.Touch(new Point(x, y), (hit, p) => GestureService.Route(hit, new GestureEventArgs(p), l => l.HoldHandler));
+            return this.Touch(new Point(x, y), HoldAt);
         }
 
         public bool Drag(string name, double dx, double dy)
         {
-            return this.Touch(name, (hit, p) => DragAt(hit, p, dx, dy));
+            return this.Touch(name, hit => GestureService.Route(hit, new DragDeltaGestureEventArgs(dx, dy), l => l.DragDeltaHandler));
         }
 
         public bool Drag(double x, double y, double dx, double dy)
         {
-            return this.Touch(new Point(x, y), (hit, p) => DragAt(hit, p, dx, dy));
+            return this.Touch(new Point(x, y), hit => GestureService.Route(hit, new DragDeltaGestureEventArgs(dx, dy), l => l.DragDeltaHandler));
         }
 
         /// <summary>
@@ -167,11 +167,11 @@ namespace WindowsPhone.Host
         /// </summary>
         public bool Pinch(double x, double y, double ratio, double angle)
         {
-            return this.Touch(new Point(x, y), (hit, p) =>
+            return this.Touch(new Point(x, y), hit =>
             {
-                GestureService.Route(hit, new PinchStartedGestureEventArgs(p), l => l.PinchStartedHandler);
-                GestureService.Route(hit, new PinchGestureEventArgs(p, ratio, angle), l => l.PinchDeltaHandler);
-                GestureService.Route(hit, new PinchGestureEventArgs(p, ratio, angle), l => l.PinchCompletedHandler);
+                GestureService.Route(hit, new PinchStartedGestureEventArgs(), l => l.PinchStartedHandler);
+                GestureService.Route(hit, new PinchGestureEventArgs(ratio, angle), l => l.PinchDeltaHandler);
+                GestureService.Route(hit, new PinchGestureEventArgs(ratio, angle), l => l.PinchCompletedHandler);
             });
         }
 
@@ -213,13 +213,13 @@ namespace WindowsPhone.Host
         {
             if (!this.Page.RaiseBackKeyPress())
             {
-                if (!this.Frame.CanGoBack)
+                if (!this.Frame.Service.CanGoBack)
                 {
                     this.Close();
                     return;
                 }
 
-                this.Frame.GoBack();
+                this.Frame.Service.GoBack();
             }
 
             this.Pump();
@@ -266,7 +266,7 @@ namespace WindowsPhone.Host
         {
             var page = this.Page;
             var sb = new StringBuilder();
-            sb.AppendLine(page.GetType().FullName + " " + this.Frame.CurrentSource + " " + page.Orientation + " " + this.Frame.Width + "x" + this.Frame.Height);
+            sb.AppendLine(page.GetType().FullName + " " + this.Frame.Service.CurrentSource + " " + page.Orientation + " " + this.Frame.Width + "x" + this.Frame.Height);
             DumpTree(sb, page, 1);
             return sb.ToString();
         }
@@ -274,7 +274,7 @@ namespace WindowsPhone.Host
         private static void DumpTree(StringBuilder sb, UIElement e, int depth)
         {
             var fe = e as FrameworkElement;
-            Point at = GestureService.ToScreen(e).Transform(new Point(0, 0));
+            Point at = ToScreen(e).Transform(new Point(0, 0));
             sb.Append(new string(' ', depth * 2)).Append(e.GetType().Name);
             if (fe != null && !string.IsNullOrEmpty(fe.Name))
             {
@@ -347,15 +347,26 @@ namespace WindowsPhone.Host
             }
         }
 
-        private static void DragAt(UIElement hit, Point p, double dx, double dy)
+        /// <summary>
+        /// Maps the element's coordinates to the screen's (the root's): each element to its parent, up to the root.
+        /// </summary>
+        private static Matrix ToScreen(UIElement element)
         {
-            var end = new Point(p.X + dx, p.Y + dy);
-            GestureService.Route(hit, new DragStartedGestureEventArgs(p), l => l.DragStartedHandler);
-            GestureService.Route(hit, new DragDeltaGestureEventArgs(end, dx, dy), l => l.DragDeltaHandler);
-            GestureService.Route(hit, new DragCompletedGestureEventArgs(end, dx, dy), l => l.DragCompletedHandler);
+            var m = Matrix.Identity;
+            for (UIElement e = element; e != null; e = e.VisualParent)
+            {
+                m = Matrix.Multiply(m, Matrix.ElementToParent(e));
+            }
+
+            return m;
         }
 
-        private static void TapAt(UIElement hit, Point p)
+        private static void HoldAt(UIElement hit)
+        {
+            GestureService.Route(hit, new GestureEventArgs(), l => l.HoldHandler);
+        }
+
+        private static void TapAt(UIElement hit)
         {
             UIElement button = hit;
             while (button != null && !(button is ButtonBase))
@@ -363,14 +374,14 @@ namespace WindowsPhone.Host
                 button = button.VisualParent;
             }
 
-            GestureService.Route(hit, new GestureEventArgs(p), l => l.TapHandler);
+            GestureService.Route(hit, new GestureEventArgs(), l => l.TapHandler);
             if (button != null)
             {
                 ((ButtonBase)button).PerformClick();
             }
         }
 
-        private bool Touch(string name, Action<UIElement, Point> gesture)
+        private bool Touch(string name, Action<UIElement> gesture)
         {
             var target = this.Find(name);
             for (UIElement e = target; e != null; e = e.VisualParent)
@@ -381,19 +392,19 @@ namespace WindowsPhone.Host
                 }
             }
 
-            var parentToScreen = target.VisualParent == null ? Matrix.Identity : GestureService.ToScreen(target.VisualParent);
-            Point centre = GestureService.ToScreen(target).Transform(new Point(target.RenderSize.Width / 2, target.RenderSize.Height / 2));
-            gesture(HitTest(target, parentToScreen, centre) ?? target, centre);
+            var parentToScreen = target.VisualParent == null ? Matrix.Identity : ToScreen(target.VisualParent);
+            Point centre = ToScreen(target).Transform(new Point(target.RenderSize.Width / 2, target.RenderSize.Height / 2));
+            gesture(HitTest(target, parentToScreen, centre) ?? target);
             this.Pump();
             return true;
         }
 
-        private bool Touch(Point p, Action<UIElement, Point> gesture)
+        private bool Touch(Point p, Action<UIElement> gesture)
         {
             var hit = HitTest(this.Frame, Matrix.Identity, p);
             if (hit != null)
             {
-                gesture(hit, p);
+                gesture(hit);
             }
 
             this.Pump();

@@ -68,10 +68,5 @@ namespace System.Net
         {
             return WebUtility.UrlEncode(url);
         }
-
-        public static string UrlDecode(string url)
-        {
-            return WebUtility.UrlDecode(url);
-        }
     }
 }

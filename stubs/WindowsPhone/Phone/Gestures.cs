@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Windows;
-using System.Windows.Media;
 
 namespace Microsoft.Phone.Controls
 {
@@ -28,7 +27,8 @@ namespace Microsoft.Phone.Controls
         }
 
         /// <summary>
-        /// Raises a gesture on the listeners of the element and then of its ancestors, until one marks it handled.
+        /// Raises a gesture on the listeners of the element and then of its ancestors (the sender is the listener's element),
+        /// until one marks it handled.
         /// </summary>
         internal static void Route<T>(UIElement source, T args, Func<GestureListener, EventHandler<T>> handler)
             where T : GestureEventArgs
@@ -43,20 +43,6 @@ namespace Microsoft.Phone.Controls
                 }
             }
         }
-
-        /// <summary>
-        /// Maps the element's coordinates to the screen's (the root's): each element to its parent, up to the root.
-        /// </summary>
-        internal static Matrix ToScreen(UIElement element)
-        {
-            var m = Matrix.Identity;
-            for (UIElement e = element; e != null; e = e.VisualParent)
-            {
-                m = Matrix.Multiply(m, Matrix.ElementToParent(e));
-            }
-
-            return m;
-        }
     }
 
     public class GestureListener : DependencyObject
@@ -65,11 +51,7 @@ namespace Microsoft.Phone.Controls
 
         public event EventHandler<GestureEventArgs> Hold;
 
-        public event EventHandler<DragStartedGestureEventArgs> DragStarted;
-
         public event EventHandler<DragDeltaGestureEventArgs> DragDelta;
-
-        public event EventHandler<DragCompletedGestureEventArgs> DragCompleted;
 
         public event EventHandler<PinchStartedGestureEventArgs> PinchStarted;
 
@@ -81,11 +63,7 @@ namespace Microsoft.Phone.Controls
 
         internal EventHandler<GestureEventArgs> HoldHandler => this.Hold;
 
-        internal EventHandler<DragStartedGestureEventArgs> DragStartedHandler => this.DragStarted;
-
         internal EventHandler<DragDeltaGestureEventArgs> DragDeltaHandler => this.DragDelta;
-
-        internal EventHandler<DragCompletedGestureEventArgs> DragCompletedHandler => this.DragCompleted;
 
         internal EventHandler<PinchStartedGestureEventArgs> PinchStartedHandler => this.PinchStarted;
 
@@ -96,39 +74,21 @@ namespace Microsoft.Phone.Controls
 
     public class GestureEventArgs : EventArgs
     {
-        internal GestureEventArgs(Point screen)
+        internal GestureEventArgs()
         {
-            this.Screen = screen;
         }
 
+        /// <summary>
+        /// The element the finger touched.
+        /// </summary>
         public object OriginalSource { get; internal set; }
 
         public bool Handled { get; set; }
-
-        internal Point Screen { get; private set; }
-
-        /// <summary>
-        /// Where the finger is, in the element's coordinates (the screen's when null).
-        /// </summary>
-        public Point GetPosition(UIElement relativeTo)
-        {
-            Matrix? toElement = relativeTo == null ? Matrix.Identity : GestureService.ToScreen(relativeTo).Invert();
-            return toElement.HasValue ? toElement.Value.Transform(this.Screen) : this.Screen;
-        }
-    }
-
-    public class DragStartedGestureEventArgs : GestureEventArgs
-    {
-        internal DragStartedGestureEventArgs(Point screen)
-            : base(screen)
-        {
-        }
     }
 
     public class DragDeltaGestureEventArgs : GestureEventArgs
     {
-        internal DragDeltaGestureEventArgs(Point screen, double dx, double dy)
-            : base(screen)
+        internal DragDeltaGestureEventArgs(double dx, double dy)
         {
             this.HorizontalChange = dx;
             this.VerticalChange = dy;
@@ -139,26 +99,16 @@ namespace Microsoft.Phone.Controls
         public double VerticalChange { get; private set; }
     }
 
-    public class DragCompletedGestureEventArgs : DragDeltaGestureEventArgs
-    {
-        internal DragCompletedGestureEventArgs(Point screen, double dx, double dy)
-            : base(screen, dx, dy)
-        {
-        }
-    }
-
     public class PinchStartedGestureEventArgs : GestureEventArgs
     {
-        internal PinchStartedGestureEventArgs(Point screen)
-            : base(screen)
+        internal PinchStartedGestureEventArgs()
         {
         }
     }
 
     public class PinchGestureEventArgs : GestureEventArgs
     {
-        internal PinchGestureEventArgs(Point screen, double ratio, double angle)
-            : base(screen)
+        internal PinchGestureEventArgs(double ratio, double angle)
         {
             this.DistanceRatio = ratio;
             this.TotalAngleDelta = angle;

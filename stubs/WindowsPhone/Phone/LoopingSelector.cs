@@ -1,6 +1,5 @@
 // Stand-in for the Windows Phone toolkit's LoopingSelector: a selector over an endless data source (the host steps it).
 using System;
-using System.Windows;
 using System.Windows.Controls;
 
 namespace Microsoft.Phone.Controls.Primitives
@@ -22,10 +21,6 @@ namespace Microsoft.Phone.Controls.Primitives
     public class LoopingSelector : Control
     {
         public ILoopingSelectorDataSource DataSource { get; set; }
-
-        public Size ItemSize { get; set; }
-
-        public object ItemTemplate { get; set; }
 
         /// <summary>
         /// Moves the selection by steps items (negative: back), as the user's flicks do.

@@ -1,7 +1,6 @@
 // Stand-in for Silverlight's page navigation (System.Windows.Navigation): page URIs to pages, back stack, navigation events.
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.IO;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
@@ -32,28 +31,12 @@ namespace System.Windows.Navigation
         public NavigationMode NavigationMode { get; private set; }
     }
 
-    public class NavigatingCancelEventArgs : CancelEventArgs
-    {
-        internal NavigatingCancelEventArgs(Uri uri, NavigationMode mode)
-        {
-            this.Uri = uri;
-            this.NavigationMode = mode;
-        }
-
-        public Uri Uri { get; private set; }
-
-        public NavigationMode NavigationMode { get; private set; }
-    }
-
     public class NavigationFailedEventArgs : EventArgs
     {
-        internal NavigationFailedEventArgs(Uri uri, Exception exception)
+        internal NavigationFailedEventArgs(Exception exception)
         {
-            this.Uri = uri;
             this.Exception = exception;
         }
-
-        public Uri Uri { get; private set; }
 
         public Exception Exception { get; private set; }
 
@@ -99,16 +82,9 @@ namespace System.Windows.Navigation
 
         public event EventHandler<NavigationEventArgs> Navigated;
 
-        public event EventHandler<NavigatingCancelEventArgs> Navigating;
-
         public event EventHandler<NavigationFailedEventArgs> NavigationFailed;
 
         public Uri CurrentSource { get; private set; }
-
-        public Uri Source
-        {
-            get { return this.CurrentSource; }
-        }
 
         public bool CanGoBack
         {
@@ -146,22 +122,6 @@ namespace System.Windows.Navigation
                 page = this.backStack[this.backStack.Count - 1].Value;
             }
 
-            var navigating = new NavigatingCancelEventArgs(uri, mode);
-            if (this.Navigating != null)
-            {
-                this.Navigating(this, navigating);
-            }
-
-            if (old != null)
-            {
-                old.RaiseNavigatingFrom(navigating);
-            }
-
-            if (navigating.Cancel)
-            {
-                return;
-            }
-
             if (page == null)
             {
                 try
@@ -171,7 +131,7 @@ namespace System.Windows.Navigation
                 catch (Exception ex)
                 {
                     var inner = ex is TargetInvocationException && ex.InnerException != null ? ex.InnerException : ex;
-                    var failed = new NavigationFailedEventArgs(uri, inner);
+                    var failed = new NavigationFailedEventArgs(inner);
                     if (this.NavigationFailed != null)
                     {
                         this.NavigationFailed(this, failed);

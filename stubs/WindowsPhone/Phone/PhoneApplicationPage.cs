@@ -45,8 +45,6 @@ namespace Microsoft.Phone.Controls
             this.NavigationContext = new NavigationContext(null);
         }
 
-        public event EventHandler<OrientationChangedEventArgs> OrientationChanged;
-
         public event EventHandler<CancelEventArgs> BackKeyPress;
 
         public NavigationService NavigationService { get; internal set; }
@@ -65,16 +63,8 @@ namespace Microsoft.Phone.Controls
         {
         }
 
-        protected virtual void OnNavigatingFrom(NavigatingCancelEventArgs e)
-        {
-        }
-
         protected virtual void OnOrientationChanged(OrientationChangedEventArgs e)
         {
-            if (this.OrientationChanged != null)
-            {
-                this.OrientationChanged(this, e);
-            }
         }
 
         protected virtual void OnBackKeyPress(CancelEventArgs e)
@@ -89,11 +79,6 @@ namespace Microsoft.Phone.Controls
         internal void RaiseNavigatedFrom(NavigationEventArgs e)
         {
             this.OnNavigatedFrom(e);
-        }
-
-        internal void RaiseNavigatingFrom(NavigatingCancelEventArgs e)
-        {
-            this.OnNavigatingFrom(e);
         }
 
         /// <summary>
@@ -147,12 +132,6 @@ namespace Microsoft.Phone.Controls
             remove { this.service.Navigated -= value; }
         }
 
-        public event EventHandler<NavigatingCancelEventArgs> Navigating
-        {
-            add { this.service.Navigating += value; }
-            remove { this.service.Navigating -= value; }
-        }
-
         public event EventHandler<NavigationFailedEventArgs> NavigationFailed
         {
             add { this.service.NavigationFailed += value; }
@@ -163,16 +142,6 @@ namespace Microsoft.Phone.Controls
         /// The orientation the screen shows (the current page's); the frame is 480x800 in portrait, 800x480 in landscape.
         /// </summary>
         public PageOrientation Orientation { get; private set; }
-
-        public bool CanGoBack
-        {
-            get { return this.service.CanGoBack; }
-        }
-
-        public Uri CurrentSource
-        {
-            get { return this.service.CurrentSource; }
-        }
 
         /// <summary>
         /// The frame the phone shows: the app's root visual, else the last frame made.
@@ -201,11 +170,6 @@ namespace Microsoft.Phone.Controls
         public bool Navigate(Uri source)
         {
             return this.service.Navigate(source);
-        }
-
-        public void GoBack()
-        {
-            this.service.GoBack();
         }
 
         internal void ShowPage(PhoneApplicationPage page)

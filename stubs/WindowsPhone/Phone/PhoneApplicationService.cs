@@ -23,12 +23,6 @@ namespace Microsoft.Phone.Shell
 
     public sealed class ActivatedEventArgs : EventArgs
     {
-        internal ActivatedEventArgs(bool preserved)
-        {
-            this.IsApplicationInstancePreserved = preserved;
-        }
-
-        public bool IsApplicationInstancePreserved { get; private set; }
     }
 
     /// <summary>
@@ -73,7 +67,7 @@ namespace Microsoft.Phone.Shell
         {
             if (this.Activated != null)
             {
-                this.Activated(this, new ActivatedEventArgs(true));
+                this.Activated(this, new ActivatedEventArgs());
             }
         }
 

@@ -25,8 +25,6 @@ namespace Microsoft.Phone.Tasks
     public class PhotoResult : TaskEventArgs
     {
         public Stream ChosenPhoto { get; internal set; }
-
-        public string OriginalFileName { get; internal set; }
     }
 
     /// <summary>
@@ -55,14 +53,9 @@ namespace Microsoft.Phone.Tasks
             frame.Dispatcher.BeginInvoke(() =>
             {
                 frame.Service.Leave(NavigationMode.New);
-                var result = new PhotoResult { TaskResult = TaskResult.Cancel };
-                if (Queued.Count > 0)
-                {
-                    string path = Queued.Dequeue();
-                    result = new PhotoResult { TaskResult = TaskResult.OK, ChosenPhoto = new MemoryStream(File.ReadAllBytes(path)), OriginalFileName = path };
-                }
-
-                PhoneOutput.Write("PhotoChooserTask: " + (result.TaskResult == TaskResult.OK ? "chose " + Path.GetFileName(result.OriginalFileName) : "cancelled"));
+                string path = Queued.Count > 0 ? Queued.Dequeue() : null;
+                var result = new PhotoResult { TaskResult = path == null ? TaskResult.Cancel : TaskResult.OK, ChosenPhoto = path == null ? null : new MemoryStream(File.ReadAllBytes(path)) };
+                PhoneOutput.Write("PhotoChooserTask: " + (path == null ? "cancelled" : "chose " + Path.GetFileName(path)));
                 frame.Dispatcher.BeginInvoke(() =>
                 {
                     Pending = false;
@@ -95,11 +88,9 @@ namespace Microsoft.Phone.Tasks
 
         public string Subject { get; set; }
 
-        public string Body { get; set; }
-
         public void Show()
         {
-            PhoneOutput.Write("EmailComposeTask: to " + this.To + ", subject \"" + this.Subject + "\", body \"" + this.Body + "\"");
+            PhoneOutput.Write("EmailComposeTask: to " + this.To + ", subject \"" + this.Subject + "\"");
         }
     }
 }
@@ -110,15 +101,13 @@ namespace System.Windows
 
     public enum MessageBoxButton
     {
-        OK = 0,
-        OKCancel = 1
+        OK = 0
     }
 
     public enum MessageBoxResult
     {
         None = 0,
-        OK = 1,
-        Cancel = 2
+        OK = 1
     }
 
     /// <summary>
