@@ -24,8 +24,8 @@ namespace SocialServer
     }
 
     /// <summary>
-    /// The three services' calls. Codes are single-use; access tokens are also written to the
-    /// store so a token kept by the phone survives a restart of the server.
+    /// The three services' calls. Codes are single-use; access tokens are also written to one file
+    /// per user (like the phone's isolated storage) so a token the phone keeps outlives the server.
     /// </summary>
     internal static class Apis
     {
@@ -42,14 +42,18 @@ namespace SocialServer
         private static readonly object user = new { id = "100000000000001", name = "Stand-in User", first_name = "Stand-in", last_name = "User", link = "https://www.facebook.com/standin.user" };
         private static readonly object twitterUser = new { id_str = "1000000002", name = "Stand-in User", screen_name = "standin_user" };
 
+        private static string TokenFile
+        {
+            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "SocialServer", "tokens.txt"); }
+        }
+
         internal static void Open(string folder)
         {
             store = folder;
-            Directory.CreateDirectory(store);
-            string file = Path.Combine(store, "tokens.txt");
-            if (File.Exists(file))
+            Directory.CreateDirectory(Path.GetDirectoryName(TokenFile));
+            if (File.Exists(TokenFile))
             {
-                foreach (var line in File.ReadAllLines(file))
+                foreach (var line in File.ReadAllLines(TokenFile))
                 {
                     var fields = line.Split('\t');
                     tokens[fields[0]] = fields.Skip(1).ToArray();
@@ -317,7 +321,7 @@ namespace SocialServer
         {
             string token = service == "weibo" ? "2.00" + Guid.NewGuid().ToString("N") : Guid.NewGuid().ToString("N") + Guid.NewGuid().ToString("N");
             tokens[token] = new[] { service, secret, client };
-            File.AppendAllText(Path.Combine(store, "tokens.txt"), token + "\t" + service + "\t" + secret + "\t" + client + "\n");
+            File.AppendAllText(TokenFile, token + "\t" + service + "\t" + secret + "\t" + client + "\n");
             return token;
         }
 

@@ -35,8 +35,8 @@ namespace SocialServer
 
         /// <summary>
         /// Starts the server on a free loopback port (once per process) and returns its proxy address.
-        /// Uploaded files and issued tokens are kept in storeFolder (null: env SOCIALSERVER_STORE,
-        /// else SocialServerStore under the current directory).
+        /// Uploaded files are kept in storeFolder (null: env SOCIALSERVER_STORE, else
+        /// SocialServerStore under the current directory).
         /// </summary>
         public static Uri Start(string storeFolder = null)
         {
