@@ -5,8 +5,8 @@ using System.Windows.Media;
 namespace UIFramework.Controls
 {
     /// <summary>
-    /// The face detection state: a phone icon and one reminder line, shown from DetectionBegin on;
-    /// the line says detecting, then failed or "shake the phone".
+    /// The face detection state, shown from DetectionBegin on: a phone icon while detecting and one
+    /// reminder line (detecting, then failed or "shake the phone"). Touches go through it to the photo.
     /// </summary>
     public class FaceDetectingAnimation : UserControl
     {
@@ -20,6 +20,7 @@ namespace UIFramework.Controls
             panel.Children.Add(this.reminder);
             this.Content = panel;
             this.Visibility = Visibility.Collapsed;
+            this.IsHitTestVisible = false;
         }
 
         /// <summary>
@@ -64,6 +65,7 @@ namespace UIFramework.Controls
             this.IsFaceDetecting = true;
             this.IsAnimationRunning = true;
             this.reminder.Text = this.DetectingReminder;
+            this.mobile.Visibility = Visibility.Visible;
             this.Visibility = Visibility.Visible;
         }
 
@@ -88,6 +90,7 @@ namespace UIFramework.Controls
             this.IsFaceDetecting = false;
             this.IsAnimationRunning = false;
             this.reminder.Text = text;
+            this.mobile.Visibility = Visibility.Collapsed;
         }
     }
 }

@@ -191,7 +191,7 @@ namespace UIFramework.Controls
             if (this.dataSource != null && this.sourceWidth > 0 && this.sourceHeight > 0)
             {
                 this.content.RenderTransformOrigin = new Point(0.5, 0.5);
-                this.content.RenderTransform = new ScaleTransform { ScaleX = this.maskWidth / this.sourceWidth, ScaleY = this.maskHeight / this.sourceHeight };
+                this.content.RenderTransform = new CompositeTransform { ScaleX = this.maskWidth / this.sourceWidth, ScaleY = this.maskHeight / this.sourceHeight };
             }
         }
 
