@@ -939,7 +939,7 @@ namespace FaceMASK
                 Background = new SolidColorBrush(Constant.WatermarkBachgroundColor)
             };
             //设置背景图片
-            var imgViewer = new Image
+            var imgViewer = new System.Windows.Controls.Image
             {
                 Stretch = System.Windows.Media.Stretch.None,
                 Source = OriginalImage
@@ -1037,14 +1037,14 @@ namespace FaceMASK
                         if (outputTemplate is MosaicTemplate)
                         {
                             outputChild.UpdateLayout();
-                            Image obj = new Image();
+                            System.Windows.Controls.Image obj = new System.Windows.Controls.Image();
                             obj.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
                             obj.VerticalAlignment = System.Windows.VerticalAlignment.Center;
                             obj.Stretch = System.Windows.Media.Stretch.Uniform;
                             obj.Width = outputChild.MaskWidth;
                             obj.Height = outputChild.MaskHeight;
-                            obj.Source = (previewChild.DataSource as Image).Source;
-                            obj.RenderTransform = (previewChild.DataSource as Image).RenderTransform;
+                            obj.Source = (previewChild.DataSource as System.Windows.Controls.Image).Source;
+                            obj.RenderTransform = (previewChild.DataSource as System.Windows.Controls.Image).RenderTransform;
                             obj.RenderTransformOrigin = new Point(0.5, 0.5);
                             outputChild.DataSource = obj;
                         }
