@@ -1,7 +1,7 @@
 using System.IO.IsolatedStorage;
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media;
 using Microsoft.Phone.Controls;
 
 namespace UIFramework.Controls
@@ -20,22 +20,24 @@ namespace UIFramework.Controls
         }
 
         /// <summary>
-        /// Unless the user has accepted them, shows the terms T over the page until a tap on T's
+        /// Unless the user has accepted them, covers the page with the terms T until a tap on T's
         /// button named AcceptButton, and keeps the acceptance in the isolated storage settings.
         /// </summary>
         public void TryTermsChecking<T>() where T : FrameworkElement, new()
         {
             Grid shown = this.page.Content as Grid;
-            if (IsolatedStorageSettings.ApplicationSettings.Contains(AcceptedKey) || (shown != null && shown.Children.OfType<T>().Any()))
+            if (IsolatedStorageSettings.ApplicationSettings.Contains(AcceptedKey) || (shown != null && AcceptedKey.Equals(shown.Tag)))
             {
                 return;
             }
             UIElement content = this.page.Content;
             T terms = new T();
-            Grid host = new Grid();
+            Grid cover = new Grid { Background = new SolidColorBrush(Colors.Black) };
+            cover.Children.Add(terms);
+            Grid host = new Grid { Tag = AcceptedKey };
             this.page.Content = null;
             host.Children.Add(content);
-            host.Children.Add(terms);
+            host.Children.Add(cover);
             this.page.Content = host;
             ((Button)terms.FindName("AcceptButton")).Click += (sender, e) =>
             {
