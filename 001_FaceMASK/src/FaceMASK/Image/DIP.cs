@@ -166,7 +166,7 @@ namespace FaceMASK.Image
             searchMinX:
             for (int x = 0; x < image.Width; x++)
             {
-                Ptr<byte> col = image.GetPixelPtr(x, 0);
+                Ptr<byte> col = image.GetPixelPtr(x, minY);
                 for (int y = minY; y <= maxY; y++)
                 {
                     if (col[3] > 0)
@@ -181,7 +181,7 @@ namespace FaceMASK.Image
             searchMaxX:
             for (int x = image.Width - 1; x >= minX; x--)
             {
-                Ptr<byte> col = image.GetPixelPtr(x, 0);
+                Ptr<byte> col = image.GetPixelPtr(x, minY);
                 for (int y = minY; y <= maxY; y++)
                 {
                     if (col[3] > 0)
