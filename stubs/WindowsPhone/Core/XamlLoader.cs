@@ -480,6 +480,11 @@ namespace System.Windows.Markup
             if (!s.StartsWith("#"))
             {
                 var named = typeof(UIElement).Assembly.GetType("System.Windows.Media.Colors").GetProperty(s, BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase);
+                if (named == null)
+                {
+                    throw new InvalidOperationException("Unknown color " + s + ".");
+                }
+
                 return named.GetValue(null);
             }
 
