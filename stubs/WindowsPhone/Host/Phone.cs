@@ -300,7 +300,7 @@ namespace WindowsPhone.Host
                 object value = Prop(e, name);
                 if (value is string && (string)value != string.Empty)
                 {
-                    sb.Append(" " + name + "=\"" + value + "\"");
+                    sb.Append(" " + name + "=\"" + ((string)value).Replace("\n", "\\n") + "\"");
                 }
                 else if (value is ImageSource)
                 {
