@@ -65,10 +65,7 @@ namespace SocialNetwork.Example
                 control.AppInfo = info;
                 Use(control, service, photo);
             }
-            foreach (var post in SocialServer.Server.Posts)
-            {
-                Console.WriteLine("SocialServer keeps: " + post.Service + " " + post.Message + " " + post.File);
-            }
+            SocialServer.Server.Posts.ForEach(p => Console.WriteLine("SocialServer keeps: " + p.Service + " " + p.File));
             Console.WriteLine("SkyDrive folder: " + Microsoft.Live.LiveConnectClient.StoreFolder);
         }
 

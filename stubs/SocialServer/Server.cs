@@ -50,12 +50,6 @@ namespace SocialServer
                 using (var rsa = RSA.Create(2048))
                 {
                     var req = new CertificateRequest("CN=SocialServer stand-in", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-                    var san = new SubjectAlternativeNameBuilder();
-                    foreach (var host in new[] { "www.facebook.com", "graph.facebook.com", "api.weibo.com", "api.twitter.com", "localhost" })
-                    {
-                        san.AddDnsName(host);
-                    }
-                    req.CertificateExtensions.Add(san.Build());
                     using (var cert = req.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(1)))
                     {
                         Certificate = X509CertificateLoader.LoadPkcs12(cert.Export(X509ContentType.Pfx), null);
@@ -85,7 +79,7 @@ namespace SocialServer
         }
 
         /// <summary>
-        /// Accepts what the system trusts and this server's own certificate.
+        /// Accepts what the system trusts and this server's own certificate (whatever the host name).
         /// </summary>
         public static bool ValidateCertificate(object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, X509Chain chain, SslPolicyErrors errors)
         {
