@@ -1,12 +1,10 @@
-using System;
-using System.Windows;
 using System.Windows.Controls;
 using FaceParty.Localization;
 
 namespace FaceMask.Control
 {
     /// <summary>
-    /// The terms of use, which the user accepts before the first edit
+    /// The terms of use; Terms shows them until the user taps AcceptButton
     /// </summary>
     public partial class TermsOfUse : UserControl
     {
@@ -17,20 +15,6 @@ namespace FaceMask.Control
             this.FirstMessageText.Text = Strings.message_terms_of_use_1;
             this.SecondMessageText.Text = Strings.message_terms_of_use_2;
             this.AcceptButton.Content = Strings.title_accept;
-        }
-
-        /// <summary>
-        /// Raised when the user accepts the terms
-        /// </summary>
-        public event EventHandler Accepted;
-
-        private void AcceptButton_Click(object sender, RoutedEventArgs e)
-        {
-            EventHandler handler = this.Accepted;
-            if (handler != null)
-            {
-                handler(this, EventArgs.Empty);
-            }
         }
     }
 }
