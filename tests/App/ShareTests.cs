@@ -16,18 +16,31 @@ namespace Tests.App
             var maskPage = phone.Phone.Page;
             Assert.Equal("MaskPage", maskPage.GetType().Name);
 
-            string pinPage = phone.Run("tap shareButton", "type MessageTextBox Masked", "tap TwitterButton", "wait 1", "dump");
-            string pin = Regex.Match(pinPage, "PIN[^0-9]*([0-9]+)").Groups[1].Value;
-            string shown = phone.Run("type PinCodeTextBox " + pin, "tap TwitterAuth", "wait 1", "dump");
+            phone.Run("tap shareButton", "type MessageTextBox Masked", "tap TwitterButton");
+            string pin = Regex.Match(Until(phone, "PIN"), "PIN[^0-9]*([0-9]+)").Groups[1].Value;
+            phone.Run("type PinCodeTextBox " + pin, "tap TwitterAuth");
 
-            Assert.Contains("Posted to Twitter.", shown);
+            Assert.Contains("Posted to Twitter.", Until(phone, "Posted"));
             var post = SocialServer.Server.Posts.Last();
             Assert.Equal("twitter", post.Service);
             Assert.Equal("Masked", post.Message);
-            byte[] jpeg = File.ReadAllBytes(post.File);
-            Assert.Equal(new byte[] { 0xFF, 0xD8 }, jpeg.Take(2));
+            Assert.Equal(new byte[] { 0xFF, 0xD8 }, File.ReadAllBytes(post.File).Take(2));
             phone.Run("back");
             Assert.Same(maskPage, phone.Phone.Page);
+        }
+
+        /// <summary>
+        /// Dumps the page until it shows text (the network answers on its own time), at most 10 s.
+        /// </summary>
+        private static string Until(TestPhone phone, string text)
+        {
+            string shown = string.Empty;
+            for (int i = 0; i < 50 && !shown.Contains(text); i++)
+            {
+                shown = phone.Run("wait 0.2", "dump");
+            }
+
+            return shown;
         }
     }
 }
