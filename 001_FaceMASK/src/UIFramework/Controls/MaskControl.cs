@@ -208,6 +208,12 @@ namespace UIFramework.Controls
         {
             if (e.OriginalSource == this.button)
             {
+                if (this.arrowOpacity > 0)
+                {
+                    // The tap also unselects it, so the page does not keep the removed mask selected.
+                    this.ArrowOpacity = 0;
+                    Raise(this.SelectChanged);
+                }
                 Raise(this.ButtonClicked);
                 return;
             }
