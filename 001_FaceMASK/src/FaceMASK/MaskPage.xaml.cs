@@ -886,8 +886,8 @@ namespace FaceMASK
             //先临时去掉选中状态
             foreach (UIElement child in this.maskCanvas.Children)
             {
-                // A mask with no template content is collapsed during the capture; one with
-                // content just loses its selection arrows.
+                // A mask with no template content is collapsed during the capture; every mask
+                // loses its selection arrows.
                 MaskControl control = child as MaskControl;
                 if (control != null)
                 {
@@ -895,6 +895,7 @@ namespace FaceMASK
                     if (control.DataSource == null)
                     {
                         child.Visibility = System.Windows.Visibility.Collapsed;
+                        control.ArrowOpacity = 0;
                     }
                     else
                         control.ArrowOpacity = 0;
