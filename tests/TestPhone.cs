@@ -22,6 +22,8 @@ namespace Tests
         public TestPhone(bool wipe = true)
         {
             Directory.CreateDirectory(Folder);
+            // The phone's isolated storage lives here, apart from other runs on this machine.
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Folder, "data"));
             Environment.SetEnvironmentVariable("PHONE_PICTURES", Path.Combine(Folder, "Pictures"));
             Environment.SetEnvironmentVariable("SKYDRIVE_STORE", Path.Combine(Folder, "SkyDrive"));
             if (!serverStarted)
