@@ -37,6 +37,11 @@ namespace Tests.App
                 Assert.InRange(int.Parse(g[1].Value) + int.Parse(g[3].Value) / 2, 12 + TwoFaces[4 * i] * scale - 3, 12 + TwoFaces[4 * i] * scale + 3);
                 Assert.InRange(int.Parse(g[2].Value) + int.Parse(g[4].Value) / 2, 209 + TwoFaces[4 * i + 1] * scale - 3, 209 + TwoFaces[4 * i + 1] * scale + 3);
             }
+
+            // The default view holds both faces, in fractions of the photo.
+            var view = ((UIFramework.Controls.DefaultViewBehaviour)phone.Phone.Find("defaultViewBehaviour")).DefaultView;
+            Assert.Equal(110 / 640.0, view.X, 2);
+            Assert.Equal(340 / 480.0, view.Y + view.Height, 2);
         }
 
         [Fact]
