@@ -9,7 +9,7 @@ namespace UIFramework.Controls
 {
     /// <summary>
     /// A mask box on a canvas, centred on Position and MaskWidth by MaskHeight, showing DataSource
-    /// centred and scaled to its size. A tap selects it (its corner arrows show) or unselects it, a drag moves it,
+    /// scaled to its size. A tap selects it (its corner arrows show) or unselects it, a drag moves it,
     /// and its button removes it. While it shows nothing the box is shaded and its button shows.
     /// </summary>
     public class MaskControl : UserControl
@@ -129,9 +129,6 @@ namespace UIFramework.Controls
                 this.dataSource = value;
                 if (value != null)
                 {
-                    // Centred, so a template's 0x0 root canvas has its origin at the box's centre.
-                    value.HorizontalAlignment = HorizontalAlignment.Center;
-                    value.VerticalAlignment = VerticalAlignment.Center;
                     this.content.Children.Add(value);
                     this.sourceWidth = this.maskWidth;
                     this.sourceHeight = this.maskHeight;
