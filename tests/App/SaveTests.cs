@@ -21,9 +21,9 @@ namespace Tests.App
 
         /// <summary>
         /// Starts the app with no pictures saved, on a photo 800x600 with two faces, both dressed
-        /// with the first overlay unless told otherwise.
+        /// with the second overlay unless told otherwise.
         /// </summary>
-        private static TestPhone Dressed(string dress = "select horiSelector 1")
+        private static TestPhone Dressed(string dress = "select horiSelector 2")
         {
             var phone = new TestPhone().Started();
             Array.ForEach(Saved(), File.Delete);
@@ -117,11 +117,11 @@ namespace Tests.App
             var page = phone.Phone.Page;
             phone.Run("deactivate", "activate");
             Assert.Same(page, phone.Phone.Page);
-            Assert.Equal(2, MaskPage.GetMetaData(Photos.ActivePhoto).Count(f => f.Template == "helmet_blue"));
+            Assert.Equal(2, MaskPage.GetMetaData(Photos.ActivePhoto).Count(f => f.Template == "helmet_green"));
 
             phone.Run("close", "start");
             Assert.Same(Photos.Photos.Single(), Photos.ActivePhoto);
-            Assert.Equal(2, MaskPage.GetMetaData(Photos.ActivePhoto).Count(f => f.Template == "helmet_blue"));
+            Assert.Equal(2, MaskPage.GetMetaData(Photos.ActivePhoto).Count(f => f.Template == "helmet_green"));
             phone.Run("tap RecentPhoto0");
             Assert.All(Masks(phone), m => Assert.NotNull(m.DataSource));
         }
