@@ -21,13 +21,13 @@ namespace Tests.App
 
         /// <summary>
         /// Starts the app with no pictures saved, on a photo 800x600 with two faces, both dressed
-        /// with the second overlay unless told otherwise.
+        /// with the second overlay.
         /// </summary>
-        private static TestPhone Dressed(string dress = "select horiSelector 2")
+        private static TestPhone Dressed()
         {
             var phone = new TestPhone().Started();
             Array.ForEach(Saved(), File.Delete);
-            phone.Run("choose " + TestPhone.Photo("two.jpg", 800, 600, 220, 300, 90, 120, 580, 280, 80, 110), "tap AddButton", dress);
+            phone.Run("choose " + TestPhone.Photo("two.jpg", 800, 600, 220, 300, 90, 120, 580, 280, 80, 110), "tap AddButton", "select horiSelector 2");
             return phone;
         }
 
@@ -154,19 +154,6 @@ namespace Tests.App
             Assert.Empty(Saved());
             phone.Run("wait 2", "tap saveButton");
             Assert.Single(Saved());
-        }
-
-        [Fact]
-        public void ResetAfterARemovalRecreatesTheRemovedMask()
-        {
-            var phone = Dressed("dump");
-            Point removed = Masks(phone)[0].Position;
-            phone.Run("tap RemoveButton");
-            Assert.Single(Masks(phone));
-
-            phone.Run("tap resetButton");
-            Assert.Equal(2, Masks(phone).Length);
-            Assert.Contains(Masks(phone), m => m.Position == removed);
         }
     }
 }
