@@ -195,6 +195,8 @@ namespace System.Windows
             double w = !double.IsNaN(this.Width) ? this.Width : this.HorizontalAlignment == HorizontalAlignment.Stretch ? slotW : Math.Min(desW, slotW);
             double h = !double.IsNaN(this.Height) ? this.Height : this.VerticalAlignment == VerticalAlignment.Stretch ? slotH : Math.Min(desH, slotH);
             Size size = this.ArrangeOverride(new Size(w, h));
+            // An explicit Width/Height bounds the element; content beyond it is clipped when drawn.
+            size = new Size(double.IsNaN(this.Width) ? size.Width : Math.Min(size.Width, this.Width), double.IsNaN(this.Height) ? size.Height : Math.Min(size.Height, this.Height));
             double x = finalRect.X + m.Left + Align(slotW - size.Width, (int)this.HorizontalAlignment);
             double y = finalRect.Y + m.Top + Align(slotH - size.Height, (int)this.VerticalAlignment);
             offset = new Point(x, y);
