@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.IO.IsolatedStorage;
 using System.Windows.Media.Imaging;
 using WindowsPhone.Host;
@@ -62,6 +63,14 @@ namespace Tests
             }
 
             return shown;
+        }
+
+        /// <summary>
+        /// The masks on the mask page, in the canvas's order.
+        /// </summary>
+        public UIFramework.Controls.MaskControl[] Masks()
+        {
+            return ((System.Windows.Controls.Canvas)this.Phone.Find("maskCanvas")).Children.OfType<UIFramework.Controls.MaskControl>().ToArray();
         }
 
         /// <summary>

@@ -17,8 +17,8 @@ namespace Tests.App
             var phone = Open();
             phone.Run("wait 1", "shake", "shake", "shake Y");
             Assert.Single(PhoneOutput.Lines, l => l == "Vibrate: 100 ms");
-            Assert.All(Masks(phone), m => Assert.NotNull(((FaceLayout)m.Tag).Wrapper.Template));
-            Assert.All(Masks(phone), m => Assert.NotNull(m.DataSource));
+            Assert.All(phone.Masks(), m => Assert.NotNull(((FaceLayout)m.Tag).Wrapper.Template));
+            Assert.All(phone.Masks(), m => Assert.NotNull(m.DataSource));
 
             phone.Run("back", "wait 1", "shake");
             Assert.Single(PhoneOutput.Lines, l => l.StartsWith("Vibrate"));
@@ -28,7 +28,7 @@ namespace Tests.App
         public void MaskIsSelectedMovedPinchedRemovedAndResetByTouch()
         {
             var phone = Open();
-            var masks = Masks(phone);
+            var masks = phone.Masks();
             Point home = masks[0].Position;
             double width = masks[0].MaskWidth;
             double angle = ((FaceLayout)masks[0].Tag).Angle;
@@ -46,11 +46,11 @@ namespace Tests.App
 
             // Removing the selected mask unselects it: a template then dresses the mask left.
             phone.Run("tap 170 345", "tap RemoveButton", "select horiSelector 1");
-            Assert.Equal(new[] { masks[1] }, Masks(phone));
+            Assert.Equal(new[] { masks[1] }, phone.Masks());
             Assert.NotNull(masks[1].DataSource);
 
             phone.Run("tap resetButton");
-            var reset = Masks(phone);
+            var reset = phone.Masks();
             Assert.Equal(2, reset.Length);
             Assert.All(reset, m => Assert.Null(m.DataSource));
             Assert.Equal(home, reset[1].Position);
@@ -62,7 +62,7 @@ namespace Tests.App
         public void TurningThePhoneKeepsEachMaskOnItsFaceWithItsDragAndPinch()
         {
             var phone = Open();
-            var masks = Masks(phone);
+            var masks = phone.Masks();
             phone.Run("tap 140 365", "drag 140 365 20 10", "pinch 160 375 1.2 0", "tap 340 380");
             Point place = masks[0].Position;
             double width = masks[0].MaskWidth;
@@ -90,11 +90,6 @@ namespace Tests.App
             var phone = new TestPhone().Started();
             phone.Run("choose " + TestPhone.Photo("two.jpg", 640, 480, 180, 220, 70, 90, 460, 240, 60, 80), "tap AddButton");
             return phone;
-        }
-
-        private static MaskControl[] Masks(TestPhone phone)
-        {
-            return ((Canvas)phone.Phone.Find("maskCanvas")).Children.OfType<MaskControl>().ToArray();
         }
     }
 }

@@ -31,11 +31,6 @@ namespace Tests.App
             return phone;
         }
 
-        private static MaskControl[] Masks(TestPhone phone)
-        {
-            return ((Canvas)phone.Phone.Find("maskCanvas")).Children.OfType<MaskControl>().ToArray();
-        }
-
         private static string[] Saved()
         {
             string folder = Environment.GetEnvironmentVariable("PHONE_PICTURES");
@@ -96,14 +91,14 @@ namespace Tests.App
             var page = phone.Phone.Page;
             phone.Run("tap shareButton", "back");
             Assert.Same(page, phone.Phone.Page);
-            Assert.Equal(2, Masks(phone).Length);
+            Assert.Equal(2, phone.Masks().Length);
 
             Assert.Contains("RecentPhoto0", phone.Run("back", "dump"));
             phone.Run("tap RecentPhoto0");
             Assert.IsType<MaskPage>(phone.Phone.Page);
             Assert.Equal(Visibility.Collapsed, phone.Phone.Find("faceDetectingAnimation").Visibility);
-            Assert.All(Masks(phone), m => Assert.NotNull(m.DataSource));
-            Assert.Equal(2, Masks(phone).Length);
+            Assert.All(phone.Masks(), m => Assert.NotNull(m.DataSource));
+            Assert.Equal(2, phone.Masks().Length);
 
             Assert.Contains("There is no item here", phone.Run("back", "hold RecentPhoto0", "dump"));
             Assert.Empty(Photos.Photos);
@@ -123,7 +118,7 @@ namespace Tests.App
             Assert.Same(Photos.Photos.Single(), Photos.ActivePhoto);
             Assert.Equal(2, MaskPage.GetMetaData(Photos.ActivePhoto).Count(f => f.Template == "helmet_green"));
             phone.Run("tap RecentPhoto0");
-            Assert.All(Masks(phone), m => Assert.NotNull(m.DataSource));
+            Assert.All(phone.Masks(), m => Assert.NotNull(m.DataSource));
         }
 
         [Fact]
