@@ -177,10 +177,7 @@ namespace UIFramework.Controls
         public WriteableBitmap GetMaskImage()
         {
             WriteableBitmap bitmap = new WriteableBitmap(Math.Max(1, (int)Math.Round(this.maskWidth)), Math.Max(1, (int)Math.Round(this.maskHeight)));
-            for (int i = 0; i < bitmap.Pixels.Length; i++)
-            {
-                bitmap.Pixels[i] = unchecked((int)0xFF000000);
-            }
+            Array.Fill(bitmap.Pixels, unchecked((int)0xFF000000));
             return bitmap;
         }
 
