@@ -1,4 +1,4 @@
-// Stand-in for Silverlight's UI dispatcher: one thread-safe queue of work that the host pumps.
+// Stand-in for Silverlight's UI dispatcher: one thread-safe queue of work that the host pumps, and the UI thread's synchronization context.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -8,10 +8,12 @@ namespace System.Windows.Threading
     public class Dispatcher
     {
         private readonly Queue<Action> queue = new Queue<Action>();
+        private readonly SynchronizationContext context;
         private Thread thread;
 
         internal Dispatcher()
         {
+            this.context = new DispatcherSynchronizationContext(this);
         }
 
         /// <summary>
@@ -45,6 +47,7 @@ namespace System.Windows.Threading
         public bool RunPending()
         {
             this.thread = Thread.CurrentThread;
+            SynchronizationContext.SetSynchronizationContext(this.context);
             bool ran = false;
             while (true)
             {
@@ -98,6 +101,30 @@ namespace System.Windows.Threading
                     }
                 }
             }
+        }
+    }
+
+    /// <summary>
+    /// The UI thread's synchronization context, as on the phone: what is posted to it (an event
+    /// that an SDK or WebClient raises for a call made on the UI thread) runs on the dispatcher.
+    /// </summary>
+    public class DispatcherSynchronizationContext : SynchronizationContext
+    {
+        private readonly Dispatcher dispatcher;
+
+        public DispatcherSynchronizationContext(Dispatcher dispatcher)
+        {
+            this.dispatcher = dispatcher;
+        }
+
+        public override void Post(SendOrPostCallback d, object state)
+        {
+            this.dispatcher.BeginInvoke(() => d(state));
+        }
+
+        public override SynchronizationContext CreateCopy()
+        {
+            return this;
         }
     }
 }
