@@ -79,6 +79,7 @@ namespace Tests.Mask
         [InlineData(Stretch.Fill, 960, 400, 0.5, 2, 0, 0)]
         [InlineData(Stretch.Uniform, 960, 1280, 0.5, 0.5, 0, 80)]
         [InlineData(Stretch.UniformToFill, 1000, 1000, 0.8, 0.8, -160, 0)]
+        [InlineData(Stretch.UniformToFill, 400, 1000, 1.2, 1.2, 0, -200)]
         public void StretchModesPlaceTheImageInTheViewAndMapBack(Stretch stretch, double width, double height, double scaleX, double scaleY, double originX, double originY)
         {
             var transform = new ImageTransform { ViewSize = new Size(480, 800), Strech = stretch, SourceSize = new Size(width, height) };

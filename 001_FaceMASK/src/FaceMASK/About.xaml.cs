@@ -10,8 +10,8 @@ namespace FaceMASK
     public partial class About : PhoneApplicationPage
     {
         /// <summary>
-        /// Blocks repeated taps from opening more than one review task. Cleared on Unloaded, so it
-        /// is armed again after the page leaves the tree.
+        /// Blocks repeated taps from opening more than one review task. Cleared on Unloaded and when
+        /// the page is shown again (back from the review task), so it is armed again then.
         /// </summary>
         private bool isTaskShowing_;
 
@@ -19,6 +19,12 @@ namespace FaceMASK
         {
             InitializeComponent();
             this.Unloaded += (s, e) => isTaskShowing_ = false;
+        }
+
+        protected override void OnNavigatedTo(System.Windows.Navigation.NavigationEventArgs e)
+        {
+            base.OnNavigatedTo(e);
+            this.isTaskShowing_ = false;
         }
 
         private void Rate_Click(object sender, RoutedEventArgs e)

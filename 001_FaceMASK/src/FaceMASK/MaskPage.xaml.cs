@@ -668,6 +668,7 @@ namespace FaceMASK
             {
                 //生成mask和原始图片混合的图片.
                 BitmapImage OriginalImage = new BitmapImage();
+                OriginalImage.CreateOptions = BitmapCreateOptions.None;
                 OriginalImage.SetSource(this.persistence.PhotoManager.ActivePhoto.OriginalStream);
                 WriteableBitmap wb = CreateMaskImage(OriginalImage);
                 wb = ImageHelper.CreateWaterMark(wb);

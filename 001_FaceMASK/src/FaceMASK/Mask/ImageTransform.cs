@@ -149,14 +149,15 @@ namespace FaceMASK.Mask
                     ScaleY = scale;
                     break;
                 // For example, view 480x800 and source 1000x1000 give scale 0.8, width 800 and
-                // OriginX -160. Overflow is centred horizontally only, because OriginY stays 0.
+                // OriginX -160. Overflow is centred on both axes.
                 case Stretch.UniformToFill:
                     ScaleX = ViewSize.Width / SourceSize.Width;
                     ScaleY = ViewSize.Height / SourceSize.Height;
                     var scale2 = Math.Max(ScaleX, ScaleY);
                     var width2 = scale2 * SourceSize.Width;
+                    var height2 = scale2 * SourceSize.Height;
                     OriginX = (ViewSize.Width - width2) / 2;
-                    OriginY = 0;
+                    OriginY = (ViewSize.Height - height2) / 2;
                     ScaleX = scale2;
                     ScaleY = scale2;
                     break;

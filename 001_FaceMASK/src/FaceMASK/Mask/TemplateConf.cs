@@ -25,7 +25,8 @@ namespace FaceMASK.Mask
 
         public override int GetHashCode()
         {
-            return Name.GetHashCode() ^ IconFile.GetHashCode() ^ TemplateFile.GetHashCode() ^ Type.GetHashCode();
+            // The strings hash ignoring case, as Equals compares them.
+            return StringComparer.OrdinalIgnoreCase.GetHashCode(Name) ^ StringComparer.OrdinalIgnoreCase.GetHashCode(IconFile) ^ StringComparer.OrdinalIgnoreCase.GetHashCode(TemplateFile) ^ Type.GetHashCode();
         }
 
         public override bool Equals(object obj)

@@ -76,6 +76,12 @@ namespace FaceMASK.Mask
                      * Because the location/render transform center are not matched.
                      */
                     FrameworkElement element = part.Element;
+                    if (part.Transform == null)
+                    {
+                        // A part with no transform cannot be placed on the face, so it is hidden.
+                        element.Visibility = Visibility.Collapsed;
+                        continue;
+                    }
 
                     //scale centerpoint accordiong to subject.
                     double deltaX = (part.Transform.TranslateX + part.CenterPoint.X) * transform.ScaleX - part.CenterPoint.X + transform.OriginX - layout.CenterX;
