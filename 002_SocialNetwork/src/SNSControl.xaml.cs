@@ -57,10 +57,13 @@ namespace SocialNetwork
 
             provider = service;
             //  subscribe request token complete event
+            provider.RequestTokenCompleted -= RequestTokenCompleted;
             provider.RequestTokenCompleted += RequestTokenCompleted;
             //  subscribe mini token complete event
+            provider.MiniTokenCompleted -= GetMiniTokenCompleted;
             provider.MiniTokenCompleted += GetMiniTokenCompleted;
             //  subscribe authentication complete event
+            provider.AuthenticationCompleted -= AuthenticationCompleted;
             provider.AuthenticationCompleted += AuthenticationCompleted;
 
             if (provider.Type == Service.Flickr || provider.Type == Service.Twitter)
@@ -72,8 +75,11 @@ namespace SocialNetwork
                 authorizationBrowser.IsScriptEnabled = true;
             }
 
+            authorizationBrowser.Navigating -= OnAuthorizationBrowserNavigating;
             authorizationBrowser.Navigating += OnAuthorizationBrowserNavigating;
+            authorizationBrowser.Navigated -= OnAuthorizationBrowserNavigated;
             authorizationBrowser.Navigated += OnAuthorizationBrowserNavigated;
+            authorizationBrowser.LoadCompleted -= OnAuthorizationBrowserLoadCompleted;
             authorizationBrowser.LoadCompleted += OnAuthorizationBrowserLoadCompleted;
 
 
@@ -267,8 +273,9 @@ namespace SocialNetwork
         {
             // The three boxes are joined with hyphens, so "12", "34" and "56" become "12-34-56".
             string token = string.Format("{0}-{1}-{2}", this.txtTokenA.Text, this.txtTokenB.Text, this.txtTokenC.Text);
-            // The provider's handler is attached just before raising, so the entered token reaches
-            // the provider.
+            // The provider's handler is attached just before raising, once however often the
+            // button is pressed, so the entered token reaches the provider once.
+            ProviderGetAcessToken -= provider.GetAcessToken;
             ProviderGetAcessToken += provider.GetAcessToken;
             RaiseProviderGetAcessTokenEvent(new AcessTokenEventArgs(token));
         }
@@ -276,6 +283,7 @@ namespace SocialNetwork
         private void TwitterAuth_Click(object sender, RoutedEventArgs e)
         {
             string token = this.PinCodeTextBox.Text;
+            ProviderGetAcessToken -= provider.GetAcessToken;
             ProviderGetAcessToken += provider.GetAcessToken;
             RaiseProviderGetAcessTokenEvent(new AcessTokenEventArgs(token));
         }

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -8,7 +9,7 @@ namespace Tests.App
     public class ShareTests
     {
         [Fact]
-        public void SharesTheEditedPhotoToTwitterWithThePinAndComesBackToTheSameMaskPage()
+        public void SharesTheEditedPhotoToTwitterWithThePinAndToSkyDriveFromTheSameMaskPage()
         {
             var phone = new TestPhone().Started();
             string photo = TestPhone.Photo("share.jpg", 320, 400, 160, 180, 70, 90);
@@ -27,6 +28,11 @@ namespace Tests.App
             Assert.Equal(new byte[] { 0xFF, 0xD8 }, File.ReadAllBytes(post.File).Take(2));
             phone.Run("back");
             Assert.Same(maskPage, phone.Phone.Page);
+
+            // A first SkyDrive post waits for the party album that signing in creates.
+            Environment.SetEnvironmentVariable("SKYDRIVE_STORE", Path.Combine(TestPhone.Folder, "SkyDrive-" + Guid.NewGuid().ToString("N")));
+            phone.Run("tap shareButton", "tap SkyDriveButton");
+            Assert.Contains("Posted to SkyDrive.", Until(phone, "Posted"));
         }
 
         /// <summary>

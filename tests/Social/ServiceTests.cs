@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using Microsoft.Phone.Controls;
 using SocialNetwork;
 using SocialNetwork.Localization;
@@ -29,6 +31,19 @@ namespace Tests.Social
             }
 
             Assert.Throws<NotImplementedException>(() => new Sns().Control.Service = Service.Flickr);
+        }
+
+        [Fact]
+        public void ServiceValuesGoThroughTheDataContractSerializer()
+        {
+            var serializer = new DataContractSerializer(typeof(Service));
+            foreach (Service service in Enum.GetValues(typeof(Service)))
+            {
+                var stream = new MemoryStream();
+                serializer.WriteObject(stream, service);
+                stream.Position = 0;
+                Assert.Equal(service, serializer.ReadObject(stream));
+            }
         }
 
         [Fact]
@@ -131,6 +146,26 @@ namespace Tests.Social
         }
 
         [Fact]
+        public void TwitterSendsThePinOnceForEachPressOfTheButton()
+        {
+            var sns = new Sns();
+            sns.Control.Service = Service.Twitter;
+            var browser = (WebBrowser)sns.Phone.Find("authorizationBrowser");
+            sns.Wait(() => browser.PageText != null && browser.PageText.Contains("PIN"));
+            int answers = 0;
+            sns.Provider.AuthenticationCompleted += (s, e) => answers++;
+            sns.Phone.Type("PinCodeTextBox", "0000");
+            // A double tap: both presses come before the first answer.
+            MethodInfo click = typeof(System.Windows.Controls.ButtonBase).GetMethod("PerformClick", BindingFlags.NonPublic | BindingFlags.Instance);
+            click.Invoke(sns.Phone.Find("TwitterAuth"), null);
+            click.Invoke(sns.Phone.Find("TwitterAuth"), null);
+            sns.Wait(() => answers >= 2);
+            System.Threading.Thread.Sleep(200);
+            sns.Phone.Pump();
+            Assert.Equal(2, answers);
+        }
+
+        [Fact]
         public void SkyDrivePostsIntoThePartyAlbumWhateverItsCase()
         {
             var sns = new Sns();
@@ -155,6 +190,14 @@ namespace Tests.Social
             browser.Navigate(new Uri("https://www.facebook.com/home.php"));
             sns.Phone.Pump();
             Assert.Equal(new[] { "/connect/login_success.html Authenticated", "blank Authenticated", "/login.php Login", "/home.php Unknown" }, seen);
+
+            // After a change of service, a page load is still told once.
+            sns.Auth = null;
+            sns.SignIn(Service.Weibo);
+            seen.Clear();
+            browser.Navigate(new Uri("https://www.facebook.com/login.php"));
+            sns.Phone.Pump();
+            Assert.Equal(new[] { "/login.php Login" }, seen);
         }
     }
 }

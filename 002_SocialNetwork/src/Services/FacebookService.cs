@@ -249,6 +249,7 @@ namespace SocialNetwork.Services
 
 
                     UserInfo info = serializer.ReadObject(e.Result) as UserInfo;
+                    e.Result.Close();
                     GetUserDataComplete(info, true, null);
                     break;
                 case RequestType.Album:
@@ -261,6 +262,7 @@ namespace SocialNetwork.Services
                     var serializer2 = new DataContractJsonSerializer(typeof(Albums));
 
                     Albums albums = serializer2.ReadObject(e.Result) as Albums;
+                    e.Result.Close();
                     GetAlbumDataComplete(albums, true, null);
                     break;
                 case RequestType.Photo:
@@ -273,6 +275,7 @@ namespace SocialNetwork.Services
                     var serializer3 = new DataContractJsonSerializer(typeof(Photos));
 
                     Photos photos = serializer3.ReadObject(e.Result) as Photos;
+                    e.Result.Close();
                     GetPhotoDataComplete(request.Tag as string, photos, true, null);
                     break;
                 default:
@@ -306,43 +309,53 @@ namespace SocialNetwork.Services
         {
             RequestObject state = (RequestObject)asynchronousResult.AsyncState;
             HttpWebRequest req = state.Request;
-            Stream requestStream = req.EndGetRequestStream(asynchronousResult);
-
-            // Each part is preceded by CRLF, "--" and the boundary. Field values are UTF-8, while
-            // the boundary is ASCII.
-            byte[] boundarybytes = ConvertStringToASCIIBytes("\r\n--" + state.Boundary + "\r\n");
-            //Write the values
-            string formitemTemplate = "Content-Disposition: form-data; name=\"{0}\"\r\n\r\n{1}";
-            foreach (string key in state.Parameters.Keys)
+            try
             {
-                requestStream.Write(boundarybytes, 0, boundarybytes.Length);
-                string formitem = string.Format(formitemTemplate, key, state.Parameters[key]);
-                byte[] formitembytes = System.Text.Encoding.UTF8.GetBytes(formitem);
-                requestStream.Write(formitembytes, 0, formitembytes.Length);
+                using (Stream requestStream = req.EndGetRequestStream(asynchronousResult))
+                {
+                    // Each part is preceded by CRLF, "--" and the boundary. Field values are UTF-8, while
+                    // the boundary is ASCII.
+                    byte[] boundarybytes = ConvertStringToASCIIBytes("\r\n--" + state.Boundary + "\r\n");
+                    //Write the values
+                    string formitemTemplate = "Content-Disposition: form-data; name=\"{0}\"\r\n\r\n{1}";
+                    foreach (string key in state.Parameters.Keys)
+                    {
+                        requestStream.Write(boundarybytes, 0, boundarybytes.Length);
+                        string formitem = string.Format(formitemTemplate, key, state.Parameters[key]);
+                        byte[] formitembytes = System.Text.Encoding.UTF8.GetBytes(formitem);
+                        requestStream.Write(formitembytes, 0, formitembytes.Length);
+                    }
+
+                    requestStream.Write(boundarybytes, 0, boundarybytes.Length);
+
+                    string headerTemplate = "Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\nContent-Type: {2}\r\n\r\n";
+
+                    // The form field is named after the photo, and the filename is always "share".
+                    string header = string.Format(headerTemplate, state.Name, "share", state.ContentType);
+
+                    byte[] headerbytes = System.Text.Encoding.UTF8.GetBytes(header);
+
+                    requestStream.Write(headerbytes, 0, headerbytes.Length);
+
+                    //Write the file itself.
+                    requestStream.Write(state.Data, 0, state.Data.Length);
+
+                    // The trailing "--" closes the multipart body.
+                    byte[] boundarybytesclose = ConvertStringToASCIIBytes("\r\n--" + state.Boundary + "--\r\n");
+                    requestStream.Write(boundarybytesclose, 0, boundarybytesclose.Length);
+                    requestStream.Close();
+
+                    // The response is requested only after the body is fully written and the stream
+                    // closed.
+                    req.BeginGetResponse(GetResponseCallback, state);
+                }
             }
-
-            requestStream.Write(boundarybytes, 0, boundarybytes.Length);
-
-            string headerTemplate = "Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\nContent-Type: {2}\r\n\r\n";
-
-            // The form field is named after the photo, and the filename is always "share".
-            string header = string.Format(headerTemplate, state.Name, "share", state.ContentType);
-
-            byte[] headerbytes = System.Text.Encoding.UTF8.GetBytes(header);
-
-            requestStream.Write(headerbytes, 0, headerbytes.Length);
-
-            //Write the file itself.
-            requestStream.Write(state.Data, 0, state.Data.Length);
-
-            // The trailing "--" closes the multipart body.
-            byte[] boundarybytesclose = ConvertStringToASCIIBytes("\r\n--" + state.Boundary + "--\r\n");
-            requestStream.Write(boundarybytesclose, 0, boundarybytesclose.Length);
-            requestStream.Close();
-
-            // The response is requested only after the body is fully written and the stream
-            // closed.
-            req.BeginGetResponse(GetResponseCallback, state);
+            catch (Exception ex)
+            {
+                // A failed connection or write raises a failed PostPhotoCompleted carrying the
+                // exception text, as a failed response does.
+                RaisePostPhotoCompletedEvent(new PostPhotoEventArgs(null, false, ex.Message));
+            }
         }
 
         private void GetResponseCallback(IAsyncResult asynchronousResult)

@@ -38,26 +38,32 @@ namespace SocialNetwork
         /// <summary>
         /// Unknown or undefined service.
         /// </summary>
+        [EnumMember]
         Unknown,
         /// <summary>
         /// Microsoft SkyDrive.
         /// </summary>
+        [EnumMember]
         SkyDrive,
         /// <summary>
         /// Facebook.
         /// </summary>
+        [EnumMember]
         Facebook = 2,
         /// <summary>
         /// Twitter.
         /// </summary>
+        [EnumMember]
         Twitter,
         /// <summary>
         /// Flickr
         /// </summary>
+        [EnumMember]
         Flickr,
         /// <summary>
         /// Weibo.
         /// </summary>
+        [EnumMember]
         Weibo
     }
 

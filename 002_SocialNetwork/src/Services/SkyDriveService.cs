@@ -30,8 +30,8 @@ namespace SocialNetwork.Services
 
         private string partyAlbumId;
         /// <summary>
-        /// This event stays unset until the party album id is known; PostPhoto blocks on it when no
-        /// album id is available.
+        /// This event stays unset until the party album id is known or its creation failed; PostPhoto
+        /// blocks on it when no album id is available.
         /// </summary>
         private ManualResetEvent waitEvent = new ManualResetEvent(false);
 
@@ -154,9 +154,7 @@ namespace SocialNetwork.Services
                 }
             };
 
-            // This lists the files at the root of the storage, not the albums path, so folders and
-            // files both come back as albums.
-            client.GetAsync(skydrive);
+            client.GetAsync(albums);
           
         }
 
@@ -208,15 +206,15 @@ namespace SocialNetwork.Services
 
         public override void PostPhoto(PhotoItem photo)
         {
-            Deployment.Current.Dispatcher.BeginInvoke(() =>
+            ThreadPool.QueueUserWorkItem(state =>
             {
                 // An empty album id on the photo means it goes to the party album.
                 string currentAlbumId=string.IsNullOrEmpty(photo.AlbumId) ? partyAlbumId : photo.AlbumId;
 
                 if (string.IsNullOrEmpty(currentAlbumId ))
                 {
-                    // This waits on the dispatcher thread, so the UI is blocked for up to
-                    // TimeoutSeconds while the album list or album creation finishes.
+                    // This waits off the dispatcher thread, whose queue delivers the album list and
+                    // the album creation, for up to TimeoutSeconds.
                     if (waitEvent.WaitOne(TimeSpan.FromSeconds(TimeoutSeconds)))
                     {
                         currentAlbumId = partyAlbumId;
@@ -305,8 +303,8 @@ namespace SocialNetwork.Services
 
                 if (!hasFacePartyAlbum)
                 {
-                    // A creation that fails leaves the wait event unset, so later uploads without
-                    // an album id time out.
+                    // A creation that fails sets the wait event too, so later uploads without an
+                    // album id fail at once.
                     CreateAlbum(PartyAlbumName, PartyAlbumDesc);
                 }
                 
@@ -327,6 +325,10 @@ namespace SocialNetwork.Services
                 if (e.Error == null)
                 {
                     partyAlbumId = ((string)e.Result["id"]);
+                    waitEvent.Set();
+                }
+                else
+                {
                     waitEvent.Set();
                 }
             };

@@ -264,13 +264,22 @@ namespace SocialNetwork.Services
             // The length must exactly equal the three buffers written below, for example 300
             // header bytes plus 50000 image bytes plus 22 trailer bytes gives 50322.
             req.Headers[HttpRequestHeader.ContentLength] = (sendBefore.Length + bin.Length + bdys.Length).ToString();
-            var stream = req.EndGetRequestStream(i);//get stream
-            stream.Write(sendBefore, 0, sendBefore.Length);
-            stream.Write(bin, 0, bin.Length);
-            stream.Write(bdys, 0, bdys.Length);
-            stream.Close();
-            State state1 = new State() { hwr = req, data = new StringBuilder() };
-            req.BeginGetResponse(new AsyncCallback(GetReponseStream), state1);
+            try
+            {
+                using (var stream = req.EndGetRequestStream(i))//get stream
+                {
+                    stream.Write(sendBefore, 0, sendBefore.Length);
+                    stream.Write(bin, 0, bin.Length);
+                    stream.Write(bdys, 0, bdys.Length);
+                    stream.Close();
+                }
+                State state1 = new State() { hwr = req, data = new StringBuilder() };
+                req.BeginGetResponse(new AsyncCallback(GetReponseStream), state1);
+            }
+            catch (Exception e)
+            {
+                RaisePostPhotoCompletedEvent(new PostPhotoEventArgs(null, false, "upload failed，try again later！"));
+            }
         }
 
         private void GetReponseStream(IAsyncResult i)
@@ -302,19 +311,26 @@ namespace SocialNetwork.Services
         private void AsyncRead(IAsyncResult i)
         {
             var state = i.AsyncState as State;
-            var s = state.read.EndRead(i);
-            if (s > 0)
+            try
             {
-                state.data.Append(System.Text.Encoding.UTF8.GetString(state.buffer, 0, s));
-                state.read.BeginRead(state.buffer, 0, 1024, new AsyncCallback(AsyncRead), state);
-            }
-            else
-            {
-                if (state.data.Length > 1)
+                var s = state.read.EndRead(i);
+                if (s > 0)
                 {
-                    var t = state.data.ToString();
-                    
+                    state.data.Append(System.Text.Encoding.UTF8.GetString(state.buffer, 0, s));
+                    state.read.BeginRead(state.buffer, 0, 1024, new AsyncCallback(AsyncRead), state);
                 }
+                else
+                {
+                    if (state.data.Length > 1)
+                    {
+                        var t = state.data.ToString();
+                        
+                    }
+                    state.read.Close();
+                }
+            }
+            catch (Exception)
+            {
                 state.read.Close();
             }
         }
