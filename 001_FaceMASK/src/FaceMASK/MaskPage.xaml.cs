@@ -334,20 +334,20 @@ namespace FaceMASK
 
                     new NormalTapImages
                     {
-                        NormalImage = new BitmapImage(new Uri("/Assets/Images/RestoreButton.png", UriKind.Relative)),
-                        TapImage = new BitmapImage(new Uri("/Assets/Images/RestoreButtonTapping.png", UriKind.Relative))
+                        NormalImage = new BitmapImage(new Uri(Constant.ResetButton, UriKind.Relative)),
+                        TapImage = new BitmapImage(new Uri(Constant.ResetButtonTap, UriKind.Relative))
                     },
 
                     new NormalTapImages
                     {
-                        NormalImage = new BitmapImage(new Uri("/Assets/Images/SaveButton.png", UriKind.Relative)),
-                        TapImage = new BitmapImage(new Uri("/Assets/Images/SaveButtonTapping.png", UriKind.Relative))
+                        NormalImage = new BitmapImage(new Uri(Constant.SaveButton, UriKind.Relative)),
+                        TapImage = new BitmapImage(new Uri(Constant.SaveButtonTap, UriKind.Relative))
                     },
 
                     new NormalTapImages
                     {
-                        NormalImage = new BitmapImage(new Uri("/Assets/Images/ShareButton.png", UriKind.Relative)),
-                        TapImage = new BitmapImage(new Uri("/Assets/Images/ShareButtonTapping.png", UriKind.Relative))
+                        NormalImage = new BitmapImage(new Uri(Constant.ShareButton, UriKind.Relative)),
+                        TapImage = new BitmapImage(new Uri(Constant.ShareButtonTap, UriKind.Relative))
 
                     }
                 },
@@ -356,20 +356,20 @@ namespace FaceMASK
                 {
                     new NormalTapImages
                     {
-                        NormalImage = new BitmapImage(new Uri("/Assets/Images/Landscape/RESET_LL.png", UriKind.Relative)),
-                        TapImage = new BitmapImage(new Uri("/Assets/Images/Landscape/RESET_T_LL.png", UriKind.Relative))
+                        NormalImage = new BitmapImage(new Uri(Constant.ResetLSLT, UriKind.Relative)),
+                        TapImage = new BitmapImage(new Uri(Constant.ResetLSLTTap, UriKind.Relative))
                     },
 
                     new NormalTapImages
                     {
-                        NormalImage = new BitmapImage(new Uri("/Assets/Images/Landscape/SAVE_LL.png", UriKind.Relative)),
-                        TapImage = new BitmapImage(new Uri("/Assets/Images/Landscape/SAVE_T_LL.png", UriKind.Relative))
+                        NormalImage = new BitmapImage(new Uri(Constant.SaveLSLT, UriKind.Relative)),
+                        TapImage = new BitmapImage(new Uri(Constant.SaveLSLTTap, UriKind.Relative))
                     },
 
                     new NormalTapImages
                     {
-                        NormalImage = new BitmapImage(new Uri("/Assets/Images/Landscape/SHARE_LL.png", UriKind.Relative)),
-                        TapImage = new BitmapImage(new Uri("/Assets/Images/Landscape/SHARE_T_LL.png", UriKind.Relative))
+                        NormalImage = new BitmapImage(new Uri(Constant.ShareLSLT, UriKind.Relative)),
+                        TapImage = new BitmapImage(new Uri(Constant.ShareLSLTTap, UriKind.Relative))
                     }
                 },
 
@@ -377,20 +377,20 @@ namespace FaceMASK
                 {
                     new NormalTapImages
                     {
-                        NormalImage = new BitmapImage(new Uri("/Assets/Images/Landscape/RESET_LR.png", UriKind.Relative)),
-                        TapImage = new BitmapImage(new Uri("/Assets/Images/Landscape/RESET_T_LR.png", UriKind.Relative))
+                        NormalImage = new BitmapImage(new Uri(Constant.ResetLSRT, UriKind.Relative)),
+                        TapImage = new BitmapImage(new Uri(Constant.ResetLSRTTap, UriKind.Relative))
                     },
 
                     new NormalTapImages
                     {
-                        NormalImage = new BitmapImage(new Uri("/Assets/Images/Landscape/SAVE_LR.png", UriKind.Relative)),
-                        TapImage = new BitmapImage(new Uri("/Assets/Images/Landscape/SAVE_T_LR.png", UriKind.Relative))
+                        NormalImage = new BitmapImage(new Uri(Constant.SaveLSRT, UriKind.Relative)),
+                        TapImage = new BitmapImage(new Uri(Constant.SaveLSRTTap, UriKind.Relative))
                     },
 
                     new NormalTapImages
                     {
-                        NormalImage = new BitmapImage(new Uri("/Assets/Images/Landscape/SHARE_LR.png", UriKind.Relative)),
-                        TapImage = new BitmapImage(new Uri("/Assets/Images/Landscape/SHARE_T_LR.png", UriKind.Relative))
+                        NormalImage = new BitmapImage(new Uri(Constant.ShareLSRT, UriKind.Relative)),
+                        TapImage = new BitmapImage(new Uri(Constant.ShareLSRTTap, UriKind.Relative))
                     }
                 }
             };
@@ -675,11 +675,11 @@ namespace FaceMASK
                 using (MemoryStream mstm = new MemoryStream())
                 {
                     // Full source size, orientation 0, JPEG quality 95.
-                    wb.SaveJpeg(mstm, wb.PixelWidth, wb.PixelHeight, 0, 95);
+                    wb.SaveJpeg(mstm, wb.PixelWidth, wb.PixelHeight, 0, Constant.JpegQuality);
                     //这里不应该保存为jpg图片,而应该保存为编辑过的原始图片
                     //但是资料不足，参考链接： http://stackoverflow.com/questions/9015722/edit-an-image-stored-in-the-phones-photo-library
                     //的 save code
-                    string sFilename = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}_{1}{2}", "mosaic", DateTime.UtcNow.ToString("yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture), ".jpg");
+                    string sFilename = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}_{1}{2}", Constant.MosaicImageName, DateTime.UtcNow.ToString(Constant.DateTimeFormat, System.Globalization.CultureInfo.InvariantCulture), Constant.MosaicImageSuffix);
                     // SaveJpeg leaves the stream at its end, and SavePicture reads from the
                     // current position.
                     mstm.Position = 0;
@@ -720,7 +720,7 @@ namespace FaceMASK
                 // the share page and the photo manager.
                 this.snapshotWb = ImageHelper.CreateWaterMark(wb);
 
-                string url = "/UIFramework;component/Pages/PortraitSharePage.xaml";
+                string url = Constant.SharePageUri;
                 url += string.Format("?FacebookAppId={0}", Constant.FacebookAppId);
                 url += string.Format("&FacebookAppSecret={0}", Constant.FacebookAppSecret);
                 url += string.Format("&TwitterAppCallBack={0}", Constant.TwitterAppCallBack);
@@ -839,7 +839,7 @@ namespace FaceMASK
                 }
 
                 // No faces found. Tell user to take another photo.
-                if (this.currentFaces.Length < 1)
+                if (this.currentFaces.Length < Constant.MaskMinFaceCount)
                 {
                     persistence.PhotoManager.ActivePhoto.IsEditEligible = false;
                     this.faceDetectingAnimation.DetectionFail();

@@ -25,7 +25,7 @@ namespace FaceMASK.Mask
         };
 
         private int[] rightEarIndexes = new int[] {
-            86, 85, 84
+            ContourRight, 85, 84
         };
 
         /// <summary>

@@ -64,7 +64,7 @@ namespace FaceMASK.Mask
                 roi.Width, roi.Height);
 
             //adapt ruler
-            int size = Math.Max(roi.Height / 14, 9);
+            int size = Math.Max(roi.Height / Constant.MaxVerticalBlocks, Constant.MosaicBlockSize);
 
             // The block size is a fourteenth of the mask height but at least 9. A height of 280
             // gives 20, and a height of 70 gives 9.

@@ -23,11 +23,11 @@ namespace FaceMASK.Mask
         /// </summary>
         public void Load() 
         {
-            var strInfo = Application.GetResourceStream(new System.Uri("Assets/Helmet/template.xml", System.UriKind.Relative));
+            var strInfo = Application.GetResourceStream(new System.Uri(Constant.OverlayTemplateFile, System.UriKind.Relative));
             var helmets = TemplateConf.Load(strInfo.Stream);
             strInfo.Stream.Close();
 
-            strInfo = Application.GetResourceStream(new System.Uri("Assets/Mask/template.xml", System.UriKind.Relative));
+            strInfo = Application.GetResourceStream(new System.Uri(Constant.WarpTemplateFile, System.UriKind.Relative));
             var masks = TemplateConf.Load(strInfo.Stream);
             strInfo.Stream.Close();
 
