@@ -979,8 +979,8 @@ namespace FaceMASK
 
 
                     //支持预览图片和输出图片的比例
-                    double belady = previewChild.MaskWidth / preLayout.Width;
-                    double belda = previewChild.MaskHeight / preLayout.Height;
+                    double widthRatio = previewChild.MaskWidth / preLayout.Width;
+                    double heightRatio = previewChild.MaskHeight / preLayout.Height;
                     //支持预览图片和输出图片的比例 over
 
                     outputLayout.CenterX = transform.XImageToView(face.Region.Center.X);
@@ -996,16 +996,16 @@ namespace FaceMASK
                     MaskControl outputChild = new MaskControl();
                     maskCanvas.Children.Add(outputChild);
 
-                    outputChild.MaskWidth = outputLayout.Width * belady;
-                    outputChild.MaskHeight = outputLayout.Height * belda;
+                    outputChild.MaskWidth = outputLayout.Width * widthRatio;
+                    outputChild.MaskHeight = outputLayout.Height * heightRatio;
                     outputChild.RenderTransformOrigin = new Point(0.5, 0.5);
                     // Rotation and scale are copied from the preview mask's CompositeTransform, so
                     // pinch rotation carries into the output.
-                    CompositeTransform outputTransform = child.RenderTransform as CompositeTransform;
-                    CompositeTransform childTransform = outputChild.RenderTransform as CompositeTransform;
-                    childTransform.Rotation = outputTransform.Rotation;
-                    childTransform.ScaleX = outputTransform.ScaleX;
-                    childTransform.ScaleY = outputTransform.ScaleY;
+                    CompositeTransform previewTransform = child.RenderTransform as CompositeTransform;
+                    CompositeTransform outputTransform = outputChild.RenderTransform as CompositeTransform;
+                    outputTransform.Rotation = previewTransform.Rotation;
+                    outputTransform.ScaleX = previewTransform.ScaleX;
+                    outputTransform.ScaleY = previewTransform.ScaleY;
                     outputChild.Tag = outputLayout;
 
                     //measure,根据面部的特征点位置重写画出图片
@@ -1021,12 +1021,11 @@ namespace FaceMASK
                     outputChild.Arrange(virtualRect);
 
                     //输出时需要额外计算面部特征偏移，由于输出写法过于低效导致预览
-                    Point p = previewChild.Position;
                     // The preview offset is in view pixels, so dividing by the preview's ScaleX
                     // turns it into source-image pixels and multiplying by the output transform's
                     // ScaleX moves it into output pixels. For example, a 20 px drag at preview
                     // scale 0.25 is 80 image pixels, and at an output scale of 1 it stays 80.
-                    double offsetX = (p.X - preLayout.CenterX) / this.transform.ScaleX * transform.ScaleX;
+                    double offsetX = (previewChild.Position.X - preLayout.CenterX) / this.transform.ScaleX * transform.ScaleX;
                     double offsetY = (previewChild.Position.Y - preLayout.CenterY) / this.transform.ScaleY * transform.ScaleY;
                     outputChild.Position = new Point(outputLayout.CenterX + offsetX, outputLayout.CenterY + offsetY);
 

@@ -28,7 +28,6 @@ namespace FaceMASK.Image
             _maskRegion.Right = _maskRegion.Left + region.Width;
             _maskRegion.Bottom = _maskRegion.Top + region.Height;
 
-            int channelCount = source.Channels;
             // The result is the size of the mask. Only pixels under an opaque mask are written
             // here.
             ImageARGB target = new ImageARGB(mask.Width, mask.Height);

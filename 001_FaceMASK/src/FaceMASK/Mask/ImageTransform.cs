@@ -14,26 +14,22 @@ namespace FaceMASK.Mask
         /// </summary>
         public double XViewToImage(double x)
         {
-            var ix = (x - OriginX) / ScaleX;
-            return ix;
+            return (x - OriginX) / ScaleX;
         }
 
         public double YViewToImage(double y) 
         {
-            var iy = (y - OriginY) / ScaleY;
-            return iy;
+            return (y - OriginY) / ScaleY;
         }
 
         public double XImageToView(double x) 
         {
-            var vx = x * ScaleX + OriginX;
-            return vx;
+            return x * ScaleX + OriginX;
         }
 
         public double YImageToView(double y)
         {
-            var vy = y * ScaleY + OriginY;
-            return vy;
+            return y * ScaleY + OriginY;
         }
 
         public double ScaleX 

@@ -55,11 +55,9 @@ namespace FaceMASK.Mask
             Image<byte> mask = img.SubImage(roi);
 
             //get mosaic region in source image
-            System.Windows.Point center = control.Position;
-
             // The source region has the trimmed mask's size and is centred on the control's
             // position. For example, a 100x80 mask at (200,150) gives left 150 and top 110.
-            Microsoft.FaceSdk.Common.Rectangle region = Microsoft.FaceSdk.Common.Rectangle.FromLTWH((int)center.X - roi.Width / 2,
+            Microsoft.FaceSdk.Common.Rectangle region = Microsoft.FaceSdk.Common.Rectangle.FromLTWH((int)control.Position.X - roi.Width / 2,
                 (int)control.Position.Y - roi.Height / 2,
                 roi.Width, roi.Height);
 

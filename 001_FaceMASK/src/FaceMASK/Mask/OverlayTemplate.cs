@@ -27,8 +27,7 @@ namespace FaceMASK.Mask
             mask.Stretch = Stretch.Uniform;
             mask.Width = control.MaskWidth;
             mask.Height = control.MaskHeight;
-            var source1 = new BitmapImage(new Uri(data.TemplateFile, UriKind.Relative));
-            mask.Source = source1;
+            mask.Source = new BitmapImage(new Uri(data.TemplateFile, UriKind.Relative));
             control.DataSource = mask;
             // Recording the name lets the face keep track of which template it wears.
             layout.Wrapper.Template = base.Name;

@@ -22,7 +22,7 @@ namespace FaceMASK.Mask
         {
             Template template = new Template();
             var supportedParts = TemplateDef.SupportedParts;
-            var SupportedComponents = TemplateDef.SupportedReferenceComponents;
+            var supportedComponents = TemplateDef.SupportedReferenceComponents;
             var xaml = string.Empty;
             // Disposing the reader also closes xamlStream, so the caller cannot reuse it.
             using (var reader = new StreamReader(xamlStream))
@@ -38,7 +38,7 @@ namespace FaceMASK.Mask
             var pointRootLeft = Canvas.GetLeft(template.ReferencePointRoot);
             var pointRootTop = Canvas.GetTop(template.ReferencePointRoot);
             template.ReferenceShapeRoot = template.VisualRoot.FindName(TemplateDef.ReferenceShape) as FrameworkElement;
-            foreach (var comp in SupportedComponents)
+            foreach (var comp in supportedComponents)
             {
                 var shape = template.ReferenceShapeRoot.FindName(comp.Name);
                 var polygon = shape as System.Windows.Shapes.Polygon;
