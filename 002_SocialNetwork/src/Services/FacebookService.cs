@@ -42,7 +42,6 @@ namespace SocialNetwork.Services
             clientId = FacebookAppId;
             clientSecret = FacebookAppSecrete;
             this.Type = Service.Facebook;
-            var arg = new Dictionary<string, object>();
             loginUrl = BuildOAuthUri(ExtendedPermissions);
         }
 
@@ -79,12 +78,12 @@ namespace SocialNetwork.Services
                 // pending.
                 if (!String.IsNullOrEmpty(code))
                 {
-                    Uri uri2 = BuildOAuthAccessTokenUri(code);
+                    Uri accessTokenUri = BuildOAuthAccessTokenUri(code);
                     WebClient wc = new WebClient();
                     wc.OpenReadCompleted += new OpenReadCompletedEventHandler(OnClientOpenReadComplete);
                     // UserState carries the request type so one completion handler serves every
                     // call.
-                    wc.OpenReadAsync(uri2, new Request() { Type = RequestType.AccessToken });
+                    wc.OpenReadAsync(accessTokenUri, new Request() { Type = RequestType.AccessToken });
                 }
             }
             else if (uri != null && uri.AbsoluteUri.Contains("home.php"))
@@ -259,9 +258,9 @@ namespace SocialNetwork.Services
                         return;
                     }
 
-                    var serializer2 = new DataContractJsonSerializer(typeof(Albums));
+                    var albumsSerializer = new DataContractJsonSerializer(typeof(Albums));
 
-                    Albums albums = serializer2.ReadObject(e.Result) as Albums;
+                    Albums albums = albumsSerializer.ReadObject(e.Result) as Albums;
                     e.Result.Close();
                     GetAlbumDataComplete(albums, true, null);
                     break;
@@ -272,9 +271,9 @@ namespace SocialNetwork.Services
                         return;
                     }
 
-                    var serializer3 = new DataContractJsonSerializer(typeof(Photos));
+                    var photosSerializer = new DataContractJsonSerializer(typeof(Photos));
 
-                    Photos photos = serializer3.ReadObject(e.Result) as Photos;
+                    Photos photos = photosSerializer.ReadObject(e.Result) as Photos;
                     e.Result.Close();
                     GetPhotoDataComplete(request.Tag as string, photos, true, null);
                     break;
@@ -368,8 +367,8 @@ namespace SocialNetwork.Services
                 {
                     using (Stream stream = res.GetResponseStream())
                     {
-                        var HttpWebResponseData = new StreamReader(stream);
-                        string result = HttpWebResponseData.ReadToEnd();
+                        var reader = new StreamReader(stream);
+                        string result = reader.ReadToEnd();
                         // On success, the raw server reply goes in the message, and the item
                         // echoes the name and bytes that were sent.
                         RaisePostPhotoCompletedEvent(new PostPhotoEventArgs(new PhotoItem() { Name = state.Name, Content = state.Data }, true, result));

@@ -167,8 +167,8 @@ namespace SocialNetwork.Services
                 if (e.Error == null)
                 {
                     List<object> data = (List<object>)e.Result["data"];
-                    Photos Photos = new Photos();
-                    Photos.data= new List<Photo>();
+                    Photos photos = new Photos();
+                    photos.data= new List<Photo>();
                     Photo ph;
                     foreach (IDictionary<string, object> photo in data)
                     {
@@ -188,12 +188,12 @@ namespace SocialNetwork.Services
                             CreatedTime=((string)photo["created_time"]),
                             UpdatedTime = ((string)photo["updated_time"])
                         };
-                        Photos.data.Add(ph);
+                        photos.data.Add(ph);
                     }
                     
                     // Every photo must have a non-null absolute source, or the Uri constructor
                     // throws when the sequence is enumerated.
-                    RaiseGetPhotoCompletedEvent(new GetPhotoEventArgs(albumId, Photos.data.Select(p=>new Uri(p.Source, UriKind.Absolute)),true, null));
+                    RaiseGetPhotoCompletedEvent(new GetPhotoEventArgs(albumId, photos.data.Select(p=>new Uri(p.Source, UriKind.Absolute)),true, null));
                 }
                 else
                 {
@@ -295,7 +295,7 @@ namespace SocialNetwork.Services
                     if (al.Name.Equals(PartyAlbumName, StringComparison.OrdinalIgnoreCase))
                     {
                         hasFacePartyAlbum = true;
-                        partyAlbumId =(string) al.Id;
+                        partyAlbumId = al.Id;
                         waitEvent.Set();
                         break;
                     }

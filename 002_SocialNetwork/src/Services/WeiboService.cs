@@ -151,7 +151,7 @@ namespace SocialNetwork.Services
                 // A missing key throws KeyNotFoundException, which the catch below treats as a
                 // first run.
                 var atk = IsolatedStorageSettings.ApplicationSettings["weiboAccessToken"].ToString();
-                var atktimer = IsolatedStorageSettings.ApplicationSettings["weiboAccessTokenTime"].ToString(); ;
+                var atktimer = IsolatedStorageSettings.ApplicationSettings["weiboAccessTokenTime"].ToString();
                 if (atk != "")
                 {
                     // Both sides are UTC file times, so comparing them is independent of the
@@ -197,9 +197,9 @@ namespace SocialNetwork.Services
                 client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
                 // The token endpoint takes its parameters as a form body, so the query string is
                 // moved into the POST body and only the path stays in the URI.
-                var textb = AccessTokenUrl.Substring(AccessTokenUrl.IndexOf('?') + 1);
-                var httpb = AccessTokenUrl.Substring(0, AccessTokenUrl.IndexOf('?'));
-                client.UploadStringAsync(new Uri(httpb), textb);
+                var body = AccessTokenUrl.Substring(AccessTokenUrl.IndexOf('?') + 1);
+                var tokenUrl = AccessTokenUrl.Substring(0, AccessTokenUrl.IndexOf('?'));
+                client.UploadStringAsync(new Uri(tokenUrl), body);
             }
         }
         public override void PostPhoto(PhotoItem photo)
@@ -240,23 +240,23 @@ namespace SocialNetwork.Services
         }
         private void GetRequestStream(IAsyncResult i)
         {
-            var v1 = i.AsyncState as PostStruct;
-            var req = v1.req;
+            var pdata = i.AsyncState as PostStruct;
+            var req = pdata.req;
             // ContentType has to be set before EndGetRequestStream opens the body.
             req.ContentType = "multipart/form-data; boundary=" + WeiboService.boundary;
-            var data = v1.data;
+            var data = pdata.data;
             var bin = data[1].Value as byte[];//pic;
-            var format1 = "content-disposition: form-data; name=\"{0}\"\r\n\r\n{1}\r\n--" + WeiboService.boundary + "\r\n";
-            var format = "content-disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\nContent-type: image/jpeg\r\n\r\n";
+            var fieldFormat = "content-disposition: form-data; name=\"{0}\"\r\n\r\n{1}\r\n--" + WeiboService.boundary + "\r\n";
+            var fileFormat = "content-disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\nContent-type: image/jpeg\r\n\r\n";
             // Each part after this preamble ends with a "--boundary" line, so the parts can be
             // appended one after another without any separators being added.
             StringBuilder sb = new StringBuilder("Content-Type: multipart/form-data, boundary=" + WeiboService.boundary + "\r\n\r\n--" + WeiboService.boundary + "\r\n");
             var status = data[0];
-            var acctoken = string.Format(format1, status.Key, status.Value);
-            sb.Append(acctoken);
-            acctoken = string.Format(format1, "access_token", AccessToken);
-            sb.Append(acctoken);
-            var name = string.Format(format, data[1].Key, "1.jpg");
+            var field = string.Format(fieldFormat, status.Key, status.Value);
+            sb.Append(field);
+            field = string.Format(fieldFormat, "access_token", AccessToken);
+            sb.Append(field);
+            var name = string.Format(fileFormat, data[1].Key, "1.jpg");
             sb.Append(name);
             byte[] sendBefore = Encoding.UTF8.GetBytes(sb.ToString());
             byte[] bdys = Encoding.UTF8.GetBytes("\r\n--" + WeiboService.boundary + "--" + "\r\n");
@@ -273,8 +273,8 @@ namespace SocialNetwork.Services
                     stream.Write(bdys, 0, bdys.Length);
                     stream.Close();
                 }
-                State state1 = new State() { hwr = req, data = new StringBuilder() };
-                req.BeginGetResponse(new AsyncCallback(GetReponseStream), state1);
+                State state = new State() { hwr = req, data = new StringBuilder() };
+                req.BeginGetResponse(new AsyncCallback(GetReponseStream), state);
             }
             catch (Exception e)
             {
@@ -286,13 +286,14 @@ namespace SocialNetwork.Services
         {
             try
             {
-                var read = (i.AsyncState as State).hwr.EndGetResponse(i).GetResponseStream();
+                var state = i.AsyncState as State;
+                var read = state.hwr.EndGetResponse(i).GetResponseStream();
                 // Success is reported as soon as a response stream arrives, before the body is
                 // read, and the photo is not passed back.
                 RaisePostPhotoCompletedEvent(new PostPhotoEventArgs(null, true, null));
-                (i.AsyncState as State).buffer = new byte[1024];
-                (i.AsyncState as State).read = read;
-                read.BeginRead((i.AsyncState as State).buffer, 0, 1024, new AsyncCallback(AsyncRead), i.AsyncState);
+                state.buffer = new byte[1024];
+                state.read = read;
+                read.BeginRead(state.buffer, 0, 1024, new AsyncCallback(AsyncRead), state);
             }
             catch (WebException e)
             {
