@@ -1,4 +1,4 @@
-// Stand-in for Silverlight's System.Windows.Media base types that the element tree names; phoneimg adds their members.
+// Stand-in for Silverlight's System.Windows.Media base types that the element tree names; the files in Media/ build on them.
 namespace System.Windows.Media
 {
     public enum Stretch
