@@ -442,11 +442,11 @@ namespace System.Windows.Markup
                 return ResolveType(colon < 0 ? scope.GetDefaultNamespace() : scope.GetNamespaceOfPrefix(s.Substring(0, colon)), s.Substring(colon + 1), scope);
             }
 
-            Type media = typeof(UIElement).Assembly.GetType("System.Windows.Media.Color");
-            if (type == media || (media != null && type.IsAssignableFrom(typeof(UIElement).Assembly.GetType("System.Windows.Media.SolidColorBrush"))))
+            Type colorType = typeof(UIElement).Assembly.GetType("System.Windows.Media.Color");
+            if (type == colorType || (colorType != null && type.IsAssignableFrom(typeof(UIElement).Assembly.GetType("System.Windows.Media.SolidColorBrush"))))
             {
-                object color = ParseColor(s, media);
-                return type == media ? color : Activator.CreateInstance(typeof(UIElement).Assembly.GetType("System.Windows.Media.SolidColorBrush"), color);
+                object color = ParseColor(s, colorType);
+                return type == colorType ? color : Activator.CreateInstance(typeof(UIElement).Assembly.GetType("System.Windows.Media.SolidColorBrush"), color);
             }
 
             if (type.Name == "ImageSource")

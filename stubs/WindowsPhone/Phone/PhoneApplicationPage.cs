@@ -102,7 +102,7 @@ namespace Microsoft.Phone.Controls
         internal void Turn(PageOrientation device)
         {
             bool landscape = (device & PageOrientation.Landscape) != 0;
-            var want = ((int)this.SupportedOrientations & (landscape ? 2 : 1)) != 0 ? device : PageOrientation.PortraitUp;
+            var want = (this.SupportedOrientations & (landscape ? SupportedPageOrientation.Landscape : SupportedPageOrientation.Portrait)) != 0 ? device : PageOrientation.PortraitUp;
             bool same = (want & PageOrientation.Landscape) == 0 ? (this.Orientation & PageOrientation.Landscape) == 0 : want == this.Orientation;
             if (!same)
             {
