@@ -33,7 +33,7 @@ namespace SocialNetwork.Example
     /// <summary>
     /// Signs in to Facebook, SkyDrive, Twitter and Weibo through SNSControl (against SocialServer
     /// and the Live SDK stand-in), then posts a photo and lists user, albums and an album's photos,
-    /// printing what comes back. Usage: dotnet run --project 002_SocialNetwork/example [-- photo.jpg]
+    /// printing what comes back. Usage: dotnet run --project SocialNetwork/example [-- photo.jpg]
     /// </summary>
     public static class Program
     {
